@@ -1,0 +1,15 @@
+using RensaTix.Helpers;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui.Graphics;
+
+namespace RensaTix.Services;
+
+public interface IVideoCompressService
+{
+    Stream GenerateThumbnailImageStream(string url, long usecond);
+
+    /// <summary>
+    /// Width, height and bitrate set the output, and the bool gives the outcome.
+    /// </summary>
+    bool CompressVideo(string inputFilePath, string outputFilePath, int width, int height, int bitrate);
+}
