@@ -526,7 +526,7 @@ namespace DravaRen.Helpers
                 }
                 try
                 {
-                    return await TaskQueueHelper.Instance.Enqueue(async () =>
+                    return await MainTaskQueueHelper.Instance.Enqueue(async () =>
                     {
                         try
                         {
@@ -901,7 +901,7 @@ namespace DravaRen.Helpers
             {
                 using (var imageStream = new MemoryStream(imageData))
                 using (var originalBitmap = SKBitmap.Decode(imageStream))
-                using (var resizedBitmap = originalBitmap.Resize(new SKImageInfo(width, height), SKFilterQuality.High))
+                using (var resizedBitmap = originalBitmap.Resize(new SKImageInfo(width, height), new SKSamplingOptions(SKCubicResampler.Mitchell)))
                 using (var image = SKImage.FromBitmap(resizedBitmap))
                 using (MemoryStream data = new MemoryStream())
                 {

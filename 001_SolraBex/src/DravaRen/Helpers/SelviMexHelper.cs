@@ -1,24 +1,16 @@
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using Plugin.Maui.Audio;
-using SelviMex.Repositories;
 using DravaRen.Data;
 using rr = VelleRio.CloudService.Azure.CloudServices;
-using SelviMex.Views;
-using SelviMex.Views.PageViews;
-using Syncfusion.Maui.TreeView;
 using System.Diagnostics;
 using Azure.Storage.Blobs.Models;
-using static System.Runtime.InteropServices.JavaScript.JSType;
 using System.Threading.Tasks;
-using VelleRio.CloudService.Azure.Models;
 using System.Collections.Generic;
 using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Maui.Storage;
 using VelleRio.CloudService.Azure;
-using VelleRio.CloudService.Azure.TableDataReference;
 
 namespace DravaRen.Helpers
 {
@@ -1710,7 +1702,7 @@ namespace DravaRen.Helpers
             data.Properties.Set<string>("Control.UpdateFlag", Guid.NewGuid().ToString().ToUpper());
             data.Properties.Set<string>("Control.UpdateTimestamp", DateTime.Now.ToString("O"));
 
-            string contentstring = JSONDataController.GetJSONStringFromData(data);
+            string contentstring = JsonDataController.GetJSONStringFromData(data);
             if (await PELTAVIAObjetServiceManager.Instance.UploadStringToContainerAsync(contentstring, selvimexguid, PELTAVIAObjetServiceManager.SelviMexDataContainer))
             {
                 if (usernetity != null)
@@ -1961,7 +1953,7 @@ namespace DravaRen.Helpers
             data.Properties.Set<string>("Control.UpdateFlag", Guid.NewGuid().ToString().ToUpper());
             data.Properties.Set<string>("Control.UpdateTimestamp", DateTime.Now.ToString("O"));
 
-            string contentstring = JSONDataController.GetJSONStringFromData(data);
+            string contentstring = JsonDataController.GetJSONStringFromData(data);
             Trace.WriteLine("contentstring =" + contentstring);
             if (await PELTAVIAObjetServiceManager.Instance.UploadStringToContainerAsync(contentstring, selvimexguid, PELTAVIAObjetServiceManager.SelviMexDataContainer))
             {

@@ -1,7 +1,7 @@
+#if ANDROID
 using AndroidX.Fragment.App;
 using Microsoft.Maui.ApplicationModel;
 namespace RensaTix.Helpers;
-#if ANDROID
 
 public static class AndroidDialogFragmentHelper
 {

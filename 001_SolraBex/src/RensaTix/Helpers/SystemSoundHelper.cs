@@ -1,4 +1,3 @@
-using Plugin.Maui.Audio;
 using Microsoft.Maui.Storage;
 
 namespace RensaTix.Helpers

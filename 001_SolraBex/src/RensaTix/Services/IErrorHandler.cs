@@ -1,4 +1,3 @@
-using RensaTix.Pages;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;

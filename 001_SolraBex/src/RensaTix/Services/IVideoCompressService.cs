@@ -1,5 +1,4 @@
 using RensaTix.Helpers;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Graphics;
 
 namespace RensaTix.Services;

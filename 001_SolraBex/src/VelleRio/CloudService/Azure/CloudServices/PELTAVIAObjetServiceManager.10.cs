@@ -1,9 +1,7 @@
-using AzureMessagesSenderClient;
 using Azure;
 using Azure.Data.Tables;
 using Azure.Data.Tables.Models;
 using Azure.Storage.Blobs;
-using Azure.Messaging.WebPubSub.Clients;
 
 using Azure.Storage.Queues;
 using VelleRio.CloudService.Azure.TableDataEntity;
@@ -12,7 +10,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
-using PELTAVIASlideHelperLib;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {

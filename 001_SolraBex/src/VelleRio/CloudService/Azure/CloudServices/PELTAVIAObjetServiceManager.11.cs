@@ -4,7 +4,6 @@ using Azure.Data.Tables;
 using Azure.Data.Tables.Models;
 using Azure.Storage.Blobs;
 using Azure.Storage.Sas;
-using VelleRio.OfflineCloudService;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,7 +14,6 @@ using System.Net.Mime;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
-using VelleRio.CloudService.Azure.Management;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {

@@ -1,21 +1,10 @@
 using Azure;
 using Azure.Data.Tables;
-using Azure.Messaging.ServiceBus;
-using Azure.Search.Documents;
-using Azure.Search.Documents.Indexes;
-using Azure.Search.Documents.Models;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Azure.Storage.Queues;
 
-using DravaRen;
 using DravaRen.Data;
-using DravaRen.Data.Column.Request;
-using DravaRen.Data.Column.Response;
-using DravaRen.ObjetCX.Column.Request.Property;
-using DravaRen.ObjetCX.Column.Response;
-using DravaRen.ObjetCX.Response;
-using VelleRio.CloudService.Azure.CloudServices.Models;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,7 +14,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using AzureQueue = VelleRio.CloudService.Azure.CloudServices.Models.AzureQueue;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {
@@ -254,7 +242,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// missing container or blob returns false. Cancellation is honoured by the download and by
         /// each read, and a partly written file stays on disk when a read fails.
         /// </summary>
-        public async Task<bool> DownloadFileFromContainerAsync(string file, string refname, string blobcontainer, Action<ProgressEventArg> action, CancellationToken cancellationToken = default)
+        public async Task<bool> DownloadFileFromContainerAsync(string file, string refname, string blobcontainer, Action<ProgressEventArg> action = null, CancellationToken cancellationToken = default)
         {
             try
             {

@@ -1,7 +1,5 @@
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
-using VelleRio.CloudService.Azure.CloudActions;
-using VelleRio.CloudService.Azure.DataEntity;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using System.Diagnostics;
 using System.IO.Compression;
@@ -12,7 +10,6 @@ using Azure.Data.Tables;
 using Azure.Data.Tables.Models;
 using Azure.Storage.Queues;
 using Azure.Storage.Queues.Models;
-using X.Web.MetaExtractor;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {

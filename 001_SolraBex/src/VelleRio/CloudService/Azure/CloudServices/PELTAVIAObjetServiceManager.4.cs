@@ -311,7 +311,7 @@ public partial class PELTAVIAObjetServiceManager
 						await DeleteSelviMexDataItemEntityNextAsync(item.RowKey);
 					}
 					//delete received databody if any
-					DataItem? datapage1 = JSONDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
+					DataItem? datapage1 = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
 					if ( datapage1!=null)
 					{
 					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, datapage1);
@@ -353,7 +353,7 @@ public partial class PELTAVIAObjetServiceManager
 						await DeleteSelviMexDataItemEntityNextAsync(item.RowKey);
 					}
 					//delete received databody if any
-					DataItem? datapage1 = JSONDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
+					DataItem? datapage1 = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
 					if ( datapage1!=null)
 					{
 					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, datapage1);

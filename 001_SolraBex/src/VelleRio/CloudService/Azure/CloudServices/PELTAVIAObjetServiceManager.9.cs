@@ -1,18 +1,12 @@
 using Azure;
 using Azure.Data.Tables;
 using Azure.Data.Tables.Models;
-using Azure.Messaging.WebPubSub.Client;
-using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Media;
 using VelleRio.CloudService.Azure.TableDataEntity;
-using LocalizationResourceManager.Maui;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Resources;
 using RensaTix.TableDataEntity;
-using CommunityToolkit.Maui.Storage;
-using SolraBex.Helper;
 
 namespace VelleRio.CloudService.Azure.CloudServices
 {

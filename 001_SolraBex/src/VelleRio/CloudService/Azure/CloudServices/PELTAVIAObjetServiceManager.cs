@@ -2,6 +2,7 @@ using Azure.Data.Tables;
 using Azure.Storage;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
+using Azure.Storage.Blobs.Specialized;
 using Azure.Storage.Sas;
 
 namespace VelleRio.CloudService.Azure.CloudServices
@@ -41,6 +42,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
         #region Static
         public static PELTAVIAObjetServiceManager Instance => instanceHolder.Value;
+
+        /// <summary>
+        /// The environment variable whose storage connection string, when set, points Tables,
+        /// Blobs and Queues at that account instead of the built-in one.
+        /// </summary>
+        public const string StorageSetting = "SOLRABEX_STORAGE";
         #endregion
 
         /// <summary>
@@ -59,11 +66,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// </summary>
         public PELTAVIAObjetServiceManager()
         {
-            tableServiceClient = new TableServiceClient(
+            string storage = Environment.GetEnvironmentVariable(StorageSetting);
+            tableServiceClient = storage != null ? new TableServiceClient(storage) : new TableServiceClient(
                 new Uri("https://sampleaccount.table.core.windows.net"),
                 new TableSharedKeyCredential("sampleaccount", "<account-key>"));
 
-            _BlobServiceClient = new BlobServiceClient(_blobconnectionstring);
+            _BlobServiceClient = new BlobServiceClient(storage ?? _blobconnectionstring);
         }
 
         /// <summary>
@@ -565,7 +573,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             return false;
         }
 
-        public async Task<bool> UploadStringToContainerAsync(string content, string refname, string blobcontainer, IProgress<long> progressHandler, IDictionary<string, string> metadata = null)
+        public async Task<bool> UploadStringToContainerAsync(string content, string refname, string blobcontainer, IProgress<long> progressHandler = null, IDictionary<string, string> metadata = null)
         {
             try
             {

@@ -22,7 +22,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
         public PELTAVIAQueueServiceManager()
         {
-            _serviceClient = new QueueServiceClient("DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net");
+            _serviceClient = new QueueServiceClient(Environment.GetEnvironmentVariable(PELTAVIAObjetServiceManager.StorageSetting) ?? "DefaultEndpointsProtocol=https;AccountName=<account-name>;AccountKey=<account-key>;EndpointSuffix=core.windows.net");
         }
 
         /// <summary>

@@ -1,0 +1,10 @@
+namespace DravaRen.Helpers
+{
+    public enum SelviMexEditingMode
+    {
+        Story,
+        TimeLine,
+        ShortStory,
+        SocialStory
+    }
+}
