@@ -893,10 +893,14 @@ namespace DravaRen.Helpers
 
         /// <summary>
         /// Stretches to exactly width x height with no aspect handling and always encodes Png.
-        /// Unlike SCUtility.ResizeImage, it lets exceptions propagate.
+        /// Unlike SCUtility.ResizeImage, it lets exceptions propagate. As the IImageResizer of the
+        /// targets without their own, it scales the longer side to width and keeps the aspect.
         /// </summary>
-        public class ImageResizer
+        public class ImageResizer : IImageResizer
         {
+            public Task<byte[]> ResizeImageWindows(byte[] imageData, float width, float height) =>
+                Task.FromResult(SCUtility.ResizeImage(imageData, (int)width, (int)height, (int)width));
+
             public static byte[] ResizeImage(byte[] imageData, int width, int height)
             {
                 using (var imageStream = new MemoryStream(imageData))
