@@ -26,6 +26,12 @@ namespace DravaRen.Helpers
         /// </summary>
         private const string platformdata = "platformdata";
 
+        /// <summary>
+        /// Stock covers named "CO_..." lie in the common data container, where SCUtility reads
+        /// them; every other blob of a book lies in the book data container.
+        /// </summary>
+        private static string GetSourceContainer(string blob) => blob?.StartsWith("CO_") == true ? "commondatacontainer" : PELTAVIAObjetServiceManager.SelviMexDataContainer;
+
         private SelviMexHelper() { }
         /// <summary>
         /// Lazy gives a single instance built on first access. The copy progress counters below are
@@ -339,7 +345,7 @@ namespace DravaRen.Helpers
                         {
                             foreach (DataItem im in item.Items)
                             {
-                                string blobfile = im.Properties.Get("Function.TextToSpeechMediaSource") as string;
+                                string blobfile = im.Properties.Get("FunctionItem.TextToSpeechMediaSource") as string;
                                 if (string.IsNullOrEmpty(blobfile) == false)
                                 {
                                     await PELTAVIAObjetServiceManager.Instance.RemoveFileAtContainer(blobfile, PELTAVIAObjetServiceManager.SelviMexDataContainer);
@@ -576,7 +582,7 @@ namespace DravaRen.Helpers
                     {
                         foreach (DataItem im in data.Items)
                         {
-                            string blobfile = im.Properties.Get("Function.TextToSpeechMediaSource") as string;
+                            string blobfile = im.Properties.Get("FunctionItem.TextToSpeechMediaSource") as string;
                             if (string.IsNullOrEmpty(blobfile) == false)
                             {
                                 await PELTAVIAObjetServiceManager.Instance.RemoveFileAtContainer(blobfile, PELTAVIAObjetServiceManager.SelviMexDataContainer);
@@ -861,6 +867,9 @@ namespace DravaRen.Helpers
                             {
                                 case "ShortStory":
                                     bookitementity.DataMode = "ShortStory";
+                                    break;
+                                case "Social":
+                                    bookitementity.DataMode = "Social";
                                     break;
                                 case "TimeLine":
                                     bookitementity.DataMode = "Timeline";
@@ -1242,7 +1251,8 @@ namespace DravaRen.Helpers
 
         /// <summary>
         /// Deep-copies a subtree with new upper-case Guids for every node, copying each referenced
-        /// blob to a new name. Example: "cover.png" becomes "&lt;NEW-GUID&gt;.png", keeping the
+        /// blob to a new name in the book data container (a "CO_" stock cover is copied from the
+        /// common data container). Example: "cover.png" becomes "&lt;NEW-GUID&gt;.png", keeping the
         /// extension. When the source blob is missing or the copy fails, the key is left out of the
         /// copy rather than pointing at the original blob. Errors are traced and do not stop the
         /// copy.
@@ -1277,11 +1287,11 @@ namespace DravaRen.Helpers
 
                                 Trace.WriteLine($"{item.Key} srcblob ={srcblob} : {item.Value}");
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, PELTAVIAObjetServiceManager.SelviMexDataContainer);
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);
-                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
+                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(GetSourceContainer(srcblob), PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
                                     if (result)
                                     {
                                         newdata.Properties.Set<string>(item.Key, newblob);
@@ -1356,11 +1366,11 @@ namespace DravaRen.Helpers
                             {
                                 string srcblob = item.Value as string;
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, PELTAVIAObjetServiceManager.SelviMexDataContainer);
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);
-                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
+                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(GetSourceContainer(srcblob), PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
                                     if (result)
                                     {
                                         newdata.Properties.Set<string>(item.Key, newblob);
@@ -1394,8 +1404,8 @@ namespace DravaRen.Helpers
         /// <summary>
         /// Loads a stored book, copies it with new Guids and blobs, and saves it as a new private
         /// book for the given user. Returns null when the source cannot be loaded, when no user is
-        /// given, or when the book entity cannot be saved. Blobs already copied at that point stay
-        /// in the container.
+        /// given, or when the book document cannot be uploaded or its entity saved. Blobs already
+        /// copied at that point stay in the container.
         /// </summary>
         public async Task<SelviMexDataEntity> CopySelviMexAsync(SelviMexDataEntity entity, PELTAVIAPlatformUserSignInItemEntity usernetity, Action<int, int> action = null)
         {
@@ -1445,11 +1455,11 @@ namespace DravaRen.Helpers
                                 string srcblob = item.Value as string;
                                 Trace.WriteLine($"{item.Key} srcblob ={srcblob} : {item.Value}");
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, PELTAVIAObjetServiceManager.SelviMexDataContainer);
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);
-                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
+                                    result = await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(GetSourceContainer(srcblob), PELTAVIAObjetServiceManager.SelviMexDataContainer, srcblob, newblob);
                                     if (result)
                                     {
                                         newdata.Properties.Set<string>(item.Key, newblob);
@@ -1510,7 +1520,8 @@ namespace DravaRen.Helpers
                 newentity.TitleText = newdata.Properties.Get("Title.Text") as string;
                 newentity.AbstractText = newdata.Properties.Get("Abstract.Text") as string;
 
-                if (await PELTAVIAObjetServiceManager.Instance.SaveSelviMexDataEntityAsync(newentity))
+                if (await PELTAVIAObjetServiceManager.Instance.UploadStringToContainerAsync(JsonDataController.GetJSONStringFromData(newdata), selvimexguid, PELTAVIAObjetServiceManager.SelviMexDataContainer)
+                    && await PELTAVIAObjetServiceManager.Instance.SaveSelviMexDataEntityAsync(newentity))
                 {
                     // Rows are written only after the book entity is saved, and they are keyed by
                     // the new entity's RowKey.
@@ -1591,6 +1602,7 @@ namespace DravaRen.Helpers
                             Properties = new Properties(),
                             Items = new List<DataItem>()
                         };
+                        data.Items.Add(startdata);
 
                     }
                     break;
@@ -1624,6 +1636,7 @@ namespace DravaRen.Helpers
                             Properties = new Properties(),
                             Items = new List<DataItem>()
                         };
+                        data.Items.Add(startdata);
 
                     }
                     break;
@@ -1658,6 +1671,7 @@ namespace DravaRen.Helpers
                             Properties = new Properties(),
                             Items = new List<DataItem>()
                         };
+                        data.Items.Add(startdata);
                     }
                     break;
                 case "EditAsPELTAVIASoicalStoryBook":
@@ -1692,6 +1706,7 @@ namespace DravaRen.Helpers
                             Properties = new Properties(),
                             Items = new List<DataItem>()
                         };
+                        data.Items.Add(startdata);
                     }
                     break;
                 default:
