@@ -367,8 +367,8 @@ namespace DravaRen.Helpers
         /// <summary>
         /// Output is "t_" + sizeoption + "_" + base name + ".jpg" in the cache folder; for example,
         /// "photo.png" with "thumbnail" gives "t_thumbnail_photo.jpg". Sources that differ only by
-        /// extension share one output. An existing output is returned without comparing it to the
-        /// source.
+        /// extension share one output. An existing output is reused unless the source, downloaded
+        /// again, is newer.
         /// </summary>
         private async Task<string> ResizeAsTumbnail(string file, float longsise, string? sizeoption = null)
         {
@@ -381,7 +381,7 @@ namespace DravaRen.Helpers
                     return null;
                 }
                 string newfile = Path.Combine(FileSystem.CacheDirectory, "t_" + sizeoption + "_" + Path.GetFileNameWithoutExtension(file) + ".jpg");
-                if (!File.Exists(newfile))
+                if (!File.Exists(newfile) || File.GetLastWriteTimeUtc(newfile) < File.GetLastWriteTimeUtc(file))
                 {
                     try
                     {
@@ -409,7 +409,8 @@ namespace DravaRen.Helpers
                         System.Diagnostics.Trace.WriteLine("ResizeAsTumbnail error: " + ex.Message);
                         return null;
                     }
-                    return newfile;
+                    // No file when the resizer gave no data, e.g. for an undecodable image.
+                    return File.Exists(newfile) ? newfile : null;
                 }
                 else
                 {
