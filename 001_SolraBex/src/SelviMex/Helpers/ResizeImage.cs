@@ -15,14 +15,14 @@ namespace SelviMex.Helpers
         {
 
             // The cached copy keeps the picked file's name, so picking two files with the same
-            // name targets the same cache path.
+            // name targets the same cache path; the later pick replaces the earlier copy.
             var newFile = Path.Combine(FileSystem.CacheDirectory, file.FileName);
 
             try
             {
                 System.Diagnostics.Trace.WriteLine("newFile = " + file.FullPath + " Exists= " + File.Exists (file.FullPath ) +" =>" + newFile);
                 using (var stream = await file.OpenReadAsync())
-                using (System.IO.FileStream newStream = System.IO.File.OpenWrite(newFile))
+                using (System.IO.FileStream newStream = System.IO.File.Create(newFile))
                 {
                     // Rewinds to the start so the copy begins at byte zero.
                     stream.Position = 0;
@@ -35,7 +35,7 @@ namespace SelviMex.Helpers
                 // Fallback when the platform stream cannot be opened or copied: the file is read
                 // straight from its full path, and a failure here propagates to the caller.
                 using (System.IO.FileStream inStream = System.IO.File.OpenRead(file.FullPath))
-                using (System.IO.FileStream newStream = System.IO.File.OpenWrite(newFile))
+                using (System.IO.FileStream newStream = System.IO.File.Create(newFile))
                 {
                     inStream.Position = 0;
                     await inStream.CopyToAsync(newStream);
