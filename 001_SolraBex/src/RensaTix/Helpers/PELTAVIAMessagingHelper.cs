@@ -88,13 +88,14 @@ namespace RensaTix.Helpers
                                 Items = new List<DataItem>()
                             };
                             // The blob gets a new uppercase GUID name with the original extension,
-                            // while FileName keeps the local name for display.
+                            // kept as BlobName, while FileName keeps the local name for display.
                             var filename = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(file);
                             var finfo = new FileInfo(file);
                             var filesize = finfo.Length;
                             newdata.Properties.Set<string>("FileName", Path.GetFileName(file));
                             newdata.Properties.Set<string>("FileSize", filesize.ToString());
                             newdata.Properties.Set<string>("BlobContainer", PELTAVIAObjetServiceManager.PELTAVIAMessageDataContainer);
+                            newdata.Properties.Set<string>("BlobName", filename);
                             // The progress callback receives (file number starting at 1, file
                             // count, fraction of this file done). IndexOf finds the first match,
                             // so duplicate paths report the earlier position. A zero-byte file
