@@ -128,9 +128,9 @@ namespace Syncfusion.Maui.Data
             // MoveNext return false.
             if (next.Data == null)
                 return null;
-            // The position is looked up again from the data on every step, and the entry after it
-            // is read at that index plus one; data found at 4 gives the entry at 5.
-            int current = recordsList.IndexOfRecord(next.Data);
+            // The position is looked up again from the entry itself on every step, and the entry
+            // after it is read at that index plus one; an entry found at 4 gives the entry at 5.
+            int current = recordsList.IndexOfRecord(next);
             RecordEntry newnext = recordsList[++current];
 
             return newnext;

@@ -38,13 +38,13 @@ namespace Syncfusion.Maui.Data
         }
 
         /// <summary>
-        /// Gets the index of the first entry whose data equals the given data, or -1.
+        /// Gets the index of the given entry, or -1.
         /// </summary>
-        /// <param name="data">The data object to look for</param>
+        /// <param name="record">The entry to look for</param>
         /// <returns>Returns the index of the entry</returns>
-        public int IndexOfRecord(object data)
+        public int IndexOfRecord(object record)
         {
-            return this.entries.FindIndex(entry => Equals(entry.Data, data));
+            return this.entries.IndexOf(record as RecordEntry);
         }
     }
 }

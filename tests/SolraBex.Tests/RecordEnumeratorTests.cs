@@ -33,6 +33,8 @@ public class RecordEnumeratorTests
         var e = new VirtualRecordEntryEnumerator(new VirtualRecordsList(new object[0]));
         Assert.False(e.MoveNext());
         Assert.Null(e.Current);
+        e.Reset();
+        Assert.False(e.MoveNext());
     }
 
     [Fact]
