@@ -145,8 +145,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
         }
 
         /// <summary>
-        /// Writes the blob to the local path, overwriting any existing file. Returns true also when
-        /// the blob does not exist, and in that case no file is created.
+        /// Writes the blob to the local path, overwriting any existing file. Returns false when the
+        /// blob does not exist, and in that case no file is created.
         /// </summary>
         public bool DownloadFileFromContainer(string file, string refname,string blobcontainer, System.Action<PELTAVIAObjetServiceManager.ProgressEventArg> action)
         {
@@ -181,9 +181,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
                         }
                     }
-
+                    return true;
                 }
-                return true;
+                return false;
             }
             catch (Exception ex)
             {
@@ -193,8 +193,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
 
         /// <summary>
-        /// Reads the blob into a MemoryStream that is never returned, and the file argument is not
-        /// used; the result only reports whether the read completed.
+        /// Reads the blob into a MemoryStream, then writes it to the local file in one go. Returns
+        /// false when the blob does not exist or the read fails.
         /// </summary>
         public bool DownloadToMemoryStreamFileFromContainer(string file, string refname, string blobcontainer, System.Action<PELTAVIAObjetServiceManager.ProgressEventArg> action)
         {
@@ -227,9 +227,11 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
 
                         }
+                    File.WriteAllBytes(file, outputStream.ToArray());
+                    return true;
                     }
 
-                return true;
+                return false;
                 }
             catch (Exception ex)
             {

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 public partial class PELTAVIAObjetServiceManager
 {
     /// <summary>
-    /// The book's guid is the PartitionKey and the user's guid is the RowKey, so at most one row
+    /// The user's guid is the PartitionKey and the book's guid is the RowKey, so at most one row
     /// can match.
     /// </summary>
     public async Task<SelviMexUserDataEntity?> GetSelviMexUserDataEntityAsync(string userguid, string selvimexguid)
@@ -19,7 +19,7 @@ public partial class PELTAVIAObjetServiceManager
 		TableClient bookUserDataClient = tableServiceClient.GetTableClient(_selvimexuserdatatable);
         try{
 		List<SelviMexUserDataEntity> axlist = new List<SelviMexUserDataEntity>();
-		await foreach (SelviMexUserDataEntity hj in bookUserDataClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == selvimexguid && e.RowKey == userguid))
+		await foreach (SelviMexUserDataEntity hj in bookUserDataClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == userguid && e.RowKey == selvimexguid))
 		{
 			axlist.Add(hj);
 		}

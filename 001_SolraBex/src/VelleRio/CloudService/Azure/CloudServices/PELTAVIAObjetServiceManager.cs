@@ -314,7 +314,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         }
         /// <summary>
         /// The target keeps the same blob name, refname, in the destination container. True means
-        /// the copy was accepted; the outcome depends only on StartCopyFromUriAsync.
+        /// the copy completed and the source was deleted.
         /// </summary>
         public async Task<bool> MoveBlob(string refname, string srcblobcontainer, string desblobcontainer)
         {
@@ -326,8 +326,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 BlobClient targetBlob = targetContainer.GetBlobClient(refname);
                 Uri sourceuri = sourceBlob.Uri;
 
-                // Start copy process
-                await targetBlob.StartCopyFromUriAsync(sourceuri);
+                // Start copy process, wait for it, then remove the source
+                await (await targetBlob.StartCopyFromUriAsync(sourceuri)).WaitForCompletionAsync();
+                await sourceBlob.DeleteAsync();
 
                 return true;
             }
@@ -462,7 +463,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 var container = _BlobServiceClient.GetBlobContainerClient(blobcontainer);
 
-                var blobs = container.GetBlobs();
+                var blobs = container.GetBlobs(new GetBlobsOptions { Traits = BlobTraits.Metadata });
 
                 foreach (var b in blobs)
                 {
