@@ -194,6 +194,12 @@ namespace SolraBex.Tests
             Assert.False(await Manager.CopyBlobAsync(Container, name, NewBlob()));
             Assert.False(await Manager.MoveBlob(name, Container, PELTAVIAObjetServiceManager.RensatixDataContainer));
             Assert.True(await Manager.RemoveFileAtContainer(name, Container));
+
+            string missing = "t" + Guid.NewGuid().ToString("N");
+            Assert.False(await Manager.UploadStringToContainerAsync("x", name, missing));
+            Assert.False(await Manager.DownloadFileFromContainerAsync(file, name, missing));
+            Assert.Empty(Manager.GetContainerFileList(missing));
+            Assert.Empty(await Manager.GetContainerFileListAsync(missing));
         }
     }
 }

@@ -262,9 +262,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
         }
 
         /// <summary>
-        /// Looks up one participant by both keys plus UserKind. Here axiobjetguid is compared with
-        /// RowKey and userguid with PartitionKey. Returns null if no row matches all three values
-        /// or if the query fails.
+        /// Looks up one participant by both keys plus UserKind: axiobjetguid is the PartitionKey and
+        /// userguid the RowKey. Returns null if no row matches all three values or if the query
+        /// fails.
         /// </summary>
         public async Task<PELTAVIAObjetChatUserDataEntity> GetPELTAVIAObjetChatUserDataEntityAsync(String axiobjetguid, String userguid, String userkind)
         {
@@ -274,7 +274,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 var items = new List<PELTAVIAObjetChatUserDataEntity>();
                 // Because both keys are given, at most one row can match. UserKind only narrows
                 // the result further and returns nothing when the stored kind differs.
-                AsyncPageable<PELTAVIAObjetChatUserDataEntity> queryResultsLINQ = tableClient.QueryAsync<PELTAVIAObjetChatUserDataEntity>(e => e.RowKey == axiobjetguid && e.PartitionKey == userguid && e.UserKind == userkind);
+                AsyncPageable<PELTAVIAObjetChatUserDataEntity> queryResultsLINQ = tableClient.QueryAsync<PELTAVIAObjetChatUserDataEntity>(e => e.PartitionKey == axiobjetguid && e.RowKey == userguid && e.UserKind == userkind);
                 await foreach (var item in queryResultsLINQ)
                 {
                     items.Add(item);

@@ -45,11 +45,11 @@ namespace VelleRio.CloudService.Azure.CloudServices
             try
             {
                 var q = GetQueue(queueName);
-                // Returns null rather than a response when the queue already exists, which is why
-                // the result is tested for null below.
-                var resp = await q.CreateIfNotExistsAsync(cancellationToken: ct);
+                // Returns null rather than a response when the queue already exists; either way the
+                // queue is there.
+                await q.CreateIfNotExistsAsync(cancellationToken: ct);
                 // null이면 이미 존재(조용히 종료). ErrorCode = QueueAlreadyExists
-                return resp != null;
+                return true;
             }
             catch (global::Azure.RequestFailedException ex) { Trace.WriteLine($"EnsureQueueAsync: {ex.Message}"); return false; }
         }
