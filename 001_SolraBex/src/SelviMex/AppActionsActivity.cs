@@ -2,16 +2,21 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Os;
+using Android.OS;
 using Android.Views;
 using AndroidX.CoordinatorLayout.Widget;
 using Google.Android.Material.FloatingActionButton;
 using Google.Android.Material.Snackbar;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
+// The layout ids come from the app's generated Resource class (root namespace); Microsoft.Maui and
+// Microsoft.Maui.Controls each have a Resource class of their own.
+using Resource = SolraBex.Resource;
 
 namespace SelviMex;
 [Activity(Label = "Home", Theme = "@style/Maui.SplashTheme", LaunchMode = LaunchMode.SingleInstance, Exported = true)]
+// Opened by solrabex://XE_APP_ACTIONS-<id in Base64>; OnCreate reads the id from the host.
+[IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = "solrabex")]
 public class AppActionsActivity : MauiAppCompatActivity
 {
 

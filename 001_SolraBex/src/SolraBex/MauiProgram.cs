@@ -56,7 +56,9 @@ public static class MauiProgram
                         presenter.IsAlwaysOnTop = true;
                         presenter.SetBorderAndTitleBar(false, false);
                     })
-                    .OnAppInstanceActivated(static (_, args) => HandleAppActions((args.Data as Windows.ApplicationModel.Activation.LaunchActivatedEventArgs)?.Arguments)));
+                    // The first launch comes here; later launches are redirected to this instance (WinUI/App.xaml.cs).
+                    .OnLaunched(static (_, args) => HandleAppActions(args.Arguments))
+                    .OnAppInstanceActivated(static (_, args) => HandleAppActions((args.Data as Windows.ApplicationModel.Activation.ILaunchActivatedEventArgs)?.Arguments)));
 #endif
             });
 
@@ -71,7 +73,7 @@ public static class MauiProgram
 
     static void HandleAppAction(string appActionId)
     {
-        if (Application.Current is not App app)
+        if (appActionId == null || Application.Current is not App app)
             return;
 
         foreach (var window in app.Windows)
@@ -83,6 +85,8 @@ public static class MauiProgram
 
                 p.Dispatcher.DispatchAsync(async () =>
                 {
+                    // Kept as AppActionsActivity keeps it on Android.
+                    Preferences.Set("LaunchAppActionId", appActionId);
                 });
             }
         }

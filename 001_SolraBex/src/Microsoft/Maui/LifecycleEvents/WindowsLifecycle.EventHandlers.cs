@@ -3,6 +3,11 @@ using Microsoft.Windows.AppLifecycle;
 
 namespace Microsoft.Maui.LifecycleEvents;
 
+/// <summary>
+/// The handler type registered and raised under nameof(OnAppInstanceActivated).
+/// </summary>
+public delegate void OnAppInstanceActivated(object? sender, Microsoft.Windows.AppLifecycle.AppActivationArguments e);
+
 static class WindowsLifecycleExtensions
 {
     /// <summary>
