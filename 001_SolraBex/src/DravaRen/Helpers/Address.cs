@@ -26,7 +26,7 @@ namespace DravaRen.Helpers
         private static string _confirmKey = "YOUR_JUSO_CONFIRM_KEY";
 
         // {0}=currentPage, {1}=countPerPage, {2}=keyword, {3}=confmKey
-        private const String AddressSearchBase = "http://www.juso.go.kr/addrlink/addrLinkApi.do?currentPage={0}&countPerPage={1}&keyword={2}&confmKey={3}";
+        public static String AddressSearchBase = "http://www.juso.go.kr/addrlink/addrLinkApi.do?currentPage={0}&countPerPage={1}&keyword={2}&confmKey={3}";
 
         /// <summary>
         /// 주소조회
@@ -57,8 +57,9 @@ namespace DravaRen.Helpers
             var result = new List<AddressItem>();
             // Asks for page 0 with up to 1000 results per page in a single request.
             var addressList = await GetAddress(addressKeyword, 0, 1000);
-            // Table 1 is expected to hold the result rows; a response without it throws
-            // IndexOutOfRangeException.
+            // Table 1 holds the result rows; an error reply, or one with no hits, has none.
+            if (addressList.Tables.Count < 2)
+                return result;
             foreach (DataRow d0 in addressList.Tables[1].Select())
             {
                 // A DBNull in roadAddr or zipNo makes the string cast throw.

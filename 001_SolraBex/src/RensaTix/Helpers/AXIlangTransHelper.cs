@@ -84,16 +84,17 @@ namespace RensaTix.Helpers
                 throw new ArgumentException("Target language is required.", nameof(to));
             }
 
-            // Blank entries are dropped and the rest trimmed. Results can then be shorter than the
-            // input, and indexes may not line up with it. A null sequence counts as empty.
-            var payloadItems = inputs?
-                .Where(s => !string.IsNullOrWhiteSpace(s))
-                .Select(s => s.Trim())
-                .ToList() ?? new List<string>();
+            // Entries are trimmed and blank ones are not sent; each blank entry gets an empty
+            // string in its own place, so results line up with the input. A null sequence counts
+            // as empty.
+            var texts = inputs?.Select(s => s?.Trim()).ToList() ?? new List<string>();
+            var payloadItems = texts
+                .Where(s => !string.IsNullOrEmpty(s))
+                .ToList();
 
             if (payloadItems.Count == 0)
             {
-                return Array.Empty<string>();
+                return texts.Select(s => string.Empty).ToList();
             }
 
             var queryBuilder = new StringBuilder($"/translate?api-version=3.0&to={Uri.EscapeDataString(to)}");
@@ -131,10 +132,12 @@ namespace RensaTix.Helpers
                 return Array.Empty<string>();
             }
 
-            // One string per response item. An item with no translations yields an empty string,
-            // not null.
-            return apiResponse
-                .Select(item => item.Translations?.FirstOrDefault()?.Text ?? string.Empty)
+            // One string per response item, put back in its input's place. An item with no
+            // translations yields an empty string, not null.
+            var translated = new Queue<string>(apiResponse
+                .Select(item => item.Translations?.FirstOrDefault()?.Text ?? string.Empty));
+            return texts
+                .Select(s => string.IsNullOrEmpty(s) || translated.Count == 0 ? string.Empty : translated.Dequeue())
                 .ToList();
         }
 

@@ -24,8 +24,8 @@ namespace RensaTix.Services
         {
             try
             {
-                // The endpoint must end with a slash, since the path is appended directly.
-                var url = $"{_endpoint}openai/deployments/dall-e-3/images/generations?api-version=2024-02-01";
+                // The endpoint is taken with or without a trailing slash.
+                var url = $"{_endpoint.TrimEnd('/')}/openai/deployments/dall-e-3/images/generations?api-version=2024-02-01";
 
                 // n = 1 matches reading only data[0] from the reply.
                 var req = new { prompt, size, quality,n =1 };

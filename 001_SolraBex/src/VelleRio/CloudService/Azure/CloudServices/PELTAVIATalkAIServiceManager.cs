@@ -20,6 +20,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
     public class PELTAVIATalkAIServiceManager
     {
+        public static string QueryUrl = "https://talk-service.example/api/axiapi";
+        public static string MicroCodeUrl = "https://talk-service.example/api/axiapi/microcode";
+
         /// <summary>
         /// Returns null on any exception or non-success status, so callers cannot tell a network
         /// failure from a rejected query.
@@ -28,7 +31,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         {
             try
             {
-                var options = new RestClientOptions("https://talk-service.example/api/axiapi");
+                var options = new RestClientOptions(QueryUrl);
                 var client = new RestClient(options);
                 var request = new RestRequest("") { Method = RestSharp.Method.Get };
                 request.AddHeader("Accept", "application/json");
@@ -58,7 +61,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         {
             try
             {
-                var options = new RestClientOptions("https://talk-service.example/api/axiapi/microcode")
+                var options = new RestClientOptions(MicroCodeUrl)
                 {
                 };
                 var client = new RestClient(options);
