@@ -24,7 +24,7 @@ namespace RensaTix.Helpers
                 if (string.IsNullOrWhiteSpace(licenseKey)) { error = "empty key"; return false; }
 
                 // 하이픈/공백 제거 + Base32 디코드
-                var raw = Base32Crockford.Decode(licenseKey.Replace("-", "", StringComparison.Ordinal).Trim());
+                var raw = Base32Crockford.Decode(licenseKey.Replace("-", "", StringComparison.Ordinal).Replace(" ", "", StringComparison.Ordinal).Trim());
 
                 // 최소 길이: 1 + 4 + 8 + 8(tag 기준 8~12 권장)
                 if (raw.Length < 1 + 4 + 8 + 8) { error = "invalid length"; return false; }

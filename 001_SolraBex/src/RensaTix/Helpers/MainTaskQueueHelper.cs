@@ -26,7 +26,7 @@ namespace RensaTix.Helpers
         // Func을 캡쳐하여 나중에 Task를 생성하게 하여, Task.Run 시점 조절 가능
         public Task<T> Enqueue<T>(Func<Task<T>> taskGenerator)
         {
-            var tcs = new TaskCompletionSource<T>();
+            var tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             // The generator is not called until the worker reaches this item, and its result or
             // exception completes the task returned to the caller.

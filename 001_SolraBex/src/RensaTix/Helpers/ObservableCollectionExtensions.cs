@@ -20,9 +20,9 @@ namespace RensaTix.Helpers
             for (int i = 0; i < list.Count; i++)
             {
                 T item = list[i];
-                // IndexOf returns the first equal item, so the collection should not hold
-                // duplicate items.
-                int oldIndex = collection.IndexOf(item);
+                // The search starts at i, past the items already placed, so equal items are each
+                // moved once.
+                int oldIndex = collection.ToList().IndexOf(item, i);
                 if (oldIndex != i)
                 {
                     collection.Move(oldIndex, i);

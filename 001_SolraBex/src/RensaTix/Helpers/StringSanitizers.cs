@@ -9,8 +9,9 @@ namespace RensaTix.Helpers
         {
             if (string.IsNullOrEmpty(input)) return input;
             // \p{C} also removes format characters such as zero-width joiners, not only control
-            // characters.
-            return Regex.Replace(input, @"\p{C}", "").Trim(); // \p{C}: Other(Cc/Cf/Cs/Co/Cn)
+            // characters. Surrogates (Cs) stay, so emoji and other supplementary-plane characters
+            // are kept.
+            return Regex.Replace(input, @"[\p{C}-[\p{Cs}]]", "").Trim(); // \p{C}: Other(Cc/Cf/Cs/Co/Cn)
         }
 
         /// <summary>ASCII 영문/숫자 외 문자 제거(기본값: 빈 문자열)</summary>
@@ -28,8 +29,10 @@ namespace RensaTix.Helpers
         public static string ReplaceNonAlphanumericUnicode(string input, string replacement = "")
         {
             if (input == null) return null;
-            // \p{L}: 모든 문자, \p{Nd}: 10진수 숫자
-            return Regex.Replace(input, @"[^\p{L}\p{Nd}]", replacement);
+            // \p{L}: 모든 문자, \p{Nd}: 10진수 숫자. A surrogate pair is one character, kept when it
+            // is a letter or digit and otherwise replaced once.
+            return Regex.Replace(input, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|[^\p{L}\p{Nd}]",
+                m => m.Length == 2 && char.IsLetterOrDigit(m.Value, 0) ? m.Value : replacement);
         }
 
         /// <summary>허용 문자 외 모두 치환/제거 (예: 한글/숫자/언더스코어만 허용)</summary>
@@ -53,9 +56,9 @@ namespace RensaTix.Helpers
             var escaped = Regex.Escape(token);
             // token.Length가 1이면 같은 문자의 연속 반복, 그 외는 문자열 반복
             var pattern = "(?:" + escaped + ")+";
-            // Trim strips the token's characters from both ends one by one. For example, "  a   b
-            // " with token " " gives "a b".
-            return Regex.Replace(input, pattern, token).Trim(token.ToCharArray());
+            // A token left at either end is then removed whole. For example, "  a   b  " with
+            // token " " gives "a b".
+            return Regex.Replace(Regex.Replace(input, pattern, token), "^(?:" + escaped + ")|(?:" + escaped + ")$", "");
         }
     }
 }

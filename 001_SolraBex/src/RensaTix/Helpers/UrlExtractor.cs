@@ -10,7 +10,7 @@ namespace RensaTix.Helpers
     {
         private static readonly Regex UrlRegex = new Regex(
             // http/https 또는 www.로 시작하는 링크 토큰
-            @"(?:(?:https?):\/\/|www\.)[^\s<>()]+",
+            @"(?:(?:https?):\/\/|\bwww\.)[^\s<>]+",
             RegexOptions.IgnoreCase | RegexOptions.Compiled
         );
 
@@ -106,21 +106,22 @@ namespace RensaTix.Helpers
             }
 
             // userinfo(user:pass@host)는 제외
-            if (normalized.Contains("@"))
+            if (!string.IsNullOrEmpty(uri.UserInfo))
                 return false;
 
             // localhost 또는 점이 포함된 호스트만 허용
             if (!uri.Host.Contains('.') && !uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
                 return false;
 
-            // 웹 링크는 http/https → 그대로 문자열 반환
-            normalized = uri.ToString();
+            // 웹 링크는 http/https → 그대로 문자열 반환 (escaped, so "%20" stays)
+            normalized = uri.AbsoluteUri;
             return true;
         }
 
         private static string TrimTrailingPunctuation(string s)
         {
-            while (s.Length > 0 && TrailingPunctuations.Contains(s[^1]))
+            // A ')' that closes a '(' inside the link stays.
+            while (s.Length > 0 && TrailingPunctuations.Contains(s[^1]) && !(s[^1] == ')' && s.Count(c => c == '(') >= s.Count(c => c == ')')))
                 s = s[..^1];
             return s;
         }
