@@ -58,7 +58,7 @@ namespace RensaTix.Helpers
             var pattern = "(?:" + escaped + ")+";
             // A token left at either end is then removed whole. For example, "  a   b  " with
             // token " " gives "a b".
-            return Regex.Replace(Regex.Replace(input, pattern, token), "^(?:" + escaped + ")|(?:" + escaped + ")$", "");
+            return Regex.Replace(Regex.Replace(input, pattern, token), "^(?:" + escaped + ")|(?:" + escaped + @")\z", "");
         }
     }
 }
