@@ -1,5 +1,6 @@
 using CommunityToolkit.Maui;
 using LocalizationResourceManager.Maui;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.LifecycleEvents;
 using Syncfusion.Maui.Toolkit.Hosting;
 
@@ -59,6 +60,12 @@ public static class MauiProgram
                     .OnAppInstanceActivated(static (_, args) => HandleAppActions((args.Data as Windows.ApplicationModel.Activation.LaunchActivatedEventArgs)?.Arguments)));
 #endif
             });
+
+#if WINDOWS
+        builder.Services.AddSingleton<Services.IImageResizer, Platforms.Windows.ImageResizer>();
+#else
+        builder.Services.AddSingleton<Services.IImageResizer, DravaRen.Helpers.SCUtility.ImageResizer>();
+#endif
 
         return builder.Build();
     }

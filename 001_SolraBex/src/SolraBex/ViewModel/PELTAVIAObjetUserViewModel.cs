@@ -1,4 +1,3 @@
-using SolraBex.ViewModel.Setting;
 using CommunityToolkit.Mvvm.ComponentModel;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using System;

@@ -4,16 +4,11 @@ using CommunityToolkit.Mvvm.Input;
 using System.Windows.Input;
 
 using VelleRio.CloudService.Azure.TableDataEntity;
-using VelleRio.CloudService.Azure.EntityExtension;
 using DravaRen.Helpers;
 
 using VelleRio.CloudService.Azure.CloudServices;
-using DravaRen.Messages;
-using DravaRen.Services;
 using CommunityToolkit.Mvvm.Messaging;
-using DravaRen.Messages.V2;
 using System.Runtime.CompilerServices;
-using DravaRen.MicroViewModel;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using CommunityToolkit.Mvvm.ComponentModel;
 
@@ -51,10 +46,10 @@ namespace SolraBex.ViewModel
         private string _date = string.Empty;
 
         [ObservableProperty]
-        private string _peltaViaObjetClassCode = string.Empty;
+        private string _pELTAVIAObjetClassCode = string.Empty;
 
         [ObservableProperty]
-        private string _peltaViaObjetCode = string.Empty;
+        private string _pELTAVIAObjetCode = string.Empty;
 
         [ObservableProperty]
         private string _objetOwnerKind = string.Empty;

@@ -6,12 +6,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using SolraBex.Control;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using Microsoft.UI.Dispatching;
 
 
 namespace SolraBex.ViewModel
@@ -49,10 +47,10 @@ namespace SolraBex.ViewModel
         string _postingStatus = string.Empty;
 
         [ObservableProperty]
-        string _peltaViaObjetCode = string.Empty;
+        string _pELTAVIAObjetCode = string.Empty;
 
         [ObservableProperty]
-        string _peltaViaObjetClassCode = string.Empty;
+        string _pELTAVIAObjetClassCode = string.Empty;
 
         [ObservableProperty]
         string _storyKindText = string.Empty;

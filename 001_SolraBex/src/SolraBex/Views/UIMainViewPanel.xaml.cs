@@ -1,11 +1,15 @@
 using SolraBex.ViewModel;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.ApplicationModel;
 
 namespace SolraBex.Views;
 
 public partial class UIMainViewPanel : ContentView
 {
+	public UIMainViewPanel()
+	{
+		InitializeComponent();
+	}
+
 	private async void ProcessTextWebviewOpenCloseCommand(CommandParamData msg)
 	{
 		if (this.BindingContext is SelmeRaMainPageViewModel model && !string.IsNullOrEmpty(msg.CommandParamOption))
