@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Starts the app through the host stand-in and prints its main screen as text; starts Azurite
+# when it does not run yet.
+set -u
+cd "$(dirname "$0")"
+source ./azurite.sh
+dotnet run --project examples/Host "$@"
+rc=$?
+[ -n "${AZURITE_PID:-}" ] && kill "$AZURITE_PID" 2>/dev/null
+exit $rc
