@@ -5,7 +5,8 @@
 // MauiProgram.CreateMauiApp(), asks the App for its window through IApplication.CreateWindow,
 // lays the page out at a screen size, raises its Appearing, raises Loaded on every view, realises
 // each CollectionView's items from its ItemTemplate (content, BindingContext, Loaded) as its
-// items come and go, and prints the screen as text. VisualElement.SendLoaded and
+// items come and go, gives each CollectionView a handler so that its ScrollTo requests are raised
+// (and the item scrolled to is remembered), and prints the screen as text. VisualElement.SendLoaded and
 // TapGestureRecognizer.SendTapped are internal to MAUI, and which properties are bound is read
 // from BindableObject's internal property table, all by reflection.
 using System.Collections;
@@ -15,6 +16,7 @@ using System.Text;
 using System.Windows.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Handlers;
 
 namespace SolraBex.Host
 {
@@ -26,6 +28,7 @@ namespace SolraBex.Host
         static readonly FieldInfo properties = typeof(BindableObject).GetField("_properties", Internal);
 
         readonly Dictionary<ItemsView, Dictionary<object, View>> realised = new();
+        readonly Dictionary<ItemsView, int> scrolledTo = new();
 
         AppHost(IServiceProvider services)
         {
@@ -124,6 +127,10 @@ namespace SolraBex.Host
                     text.Append(" Text=").Append(Format(label.FormattedText?.Spans.Aggregate("", (s, span) => s + span.Text) ?? label.Text));
                 if (element is Image image)
                     text.Append(" Source=").Append(Format(image.Source));
+                if (element is StructuredItemsView { ItemsLayout: GridItemsLayout layout })
+                    text.Append(" Span=").Append(layout.Span);
+                if (element is ItemsView scrolled && scrolledTo.TryGetValue(scrolled, out int index))
+                    text.Append(" ScrolledTo=").Append(index);
                 foreach (var (property, value) in Bound(element))
                     if (property != Label.TextProperty && property != Image.SourceProperty)
                         text.Append(' ').Append(property.PropertyName).Append('=').Append(Format(value));
@@ -179,6 +186,11 @@ namespace SolraBex.Host
         void Realise(ItemsView view)
         {
             realised[view] = new Dictionary<object, View>();
+            var handler = new ItemsViewHandler();
+            handler.SetMauiContext(new MauiContext(Services));
+            view.Handler = handler;
+            view.ScrollToRequested += (s, e) => scrolledTo[view] = e.Mode == ScrollToMode.Element
+                ? (view.ItemsSource ?? Array.Empty<object>()).Cast<object>().ToList().IndexOf(e.Item) : e.Index;
             INotifyCollectionChanged watched = null;
             void Sync()
             {
@@ -224,5 +236,18 @@ namespace SolraBex.Host
                 Load(content);
             }
         }
+    }
+
+    /// <summary>
+    /// The platform side of a CollectionView: with a handler set, MAUI raises its ScrollTo
+    /// requests, which a platform list would carry out.
+    /// </summary>
+    sealed class ItemsViewHandler : ViewHandler<ItemsView, object>
+    {
+        public ItemsViewHandler() : base(new PropertyMapper<ItemsView, ItemsViewHandler>())
+        {
+        }
+
+        protected override object CreatePlatformView() => new object();
     }
 }
