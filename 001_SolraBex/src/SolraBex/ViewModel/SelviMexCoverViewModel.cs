@@ -91,6 +91,8 @@ namespace SolraBex.ViewModel
         
         public SelviMexCoverViewModel(VelleRio.CloudService.Azure.TableDataEntity.SelviMexDataEntity  entity)
         {
+            Entity = entity;
+            Guid = entity.RowKey;
             CommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "Select" };
             LongPressCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "LongPressSelect" };
             MoreMneuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
@@ -158,7 +160,7 @@ namespace SolraBex.ViewModel
                     TitleText = entity.TitleText;
                     AbstractText = entity.AbstractText;
 
-                    TimeStamp = entity.DocumentCreationTimeStamp.Date.ToLocalTime().ToLongDateString();
+                    TimeStamp = entity.DocumentCreationTimeStamp.ToLocalTime().Date.ToLongDateString();
 
                     PELTAVIAObjetCode = entity.PELTAVIAObjetCode;
                     PELTAVIAObjetClassCode = entity.PELTAVIAObjetClassCode;

@@ -1,4 +1,5 @@
 using SolraBex.ViewModel;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.ApplicationModel;
 
 namespace SolraBex.Views;
@@ -8,6 +9,8 @@ public partial class UIMainViewPanel : ContentView
 	public UIMainViewPanel()
 	{
 		InitializeComponent();
+		// The page's timer sends the next cover to show; the grid scrolls to it.
+		WeakReferenceMessenger.Default.Register<ViewActionMessage>(this, (r, m) => ((UIMainViewPanel)r).ProcessTextWebviewOpenCloseCommand(m.Value));
 	}
 
 	private async void ProcessTextWebviewOpenCloseCommand(CommandParamData msg)
