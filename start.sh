@@ -4,7 +4,8 @@
 set -u
 cd "$(dirname "$0")"
 source ./azurite.sh
-dotnet run --project examples/Host "$@"
+dotnet build examples/Host -nologo -v q "-clp:ErrorsOnly;NoSummary" >&2 &&
+  dotnet run --no-build --project examples/Host "$@"
 rc=$?
 [ -n "${AZURITE_PID:-}" ] && kill "$AZURITE_PID" 2>/dev/null
 exit $rc

@@ -55,7 +55,7 @@ namespace SolraBex.Host
                 IPlatformApplication.Current = host;
                 host.Application = mauiApp.Services.GetRequiredService<IApplication>();
                 host.Window = (Window)host.Application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
-                host.Page.Layout(new Rect(0, 0, width, height));
+                ((IView)host.Page).Arrange(new Rect(0, 0, width, height));
                 host.Page.SendAppearing();
                 host.Load(host.Page);
                 return Task.FromResult(host);
@@ -232,7 +232,7 @@ namespace SolraBex.Host
                 var content = (View)template.CreateContent();
                 content.BindingContext = item;
                 views[item] = content;
-                view.InsertLogicalChild(Math.Min(index, view.LogicalChildren.Count), content);
+                view.InsertLogicalChild(Math.Min(index, ((IVisualTreeElement)view).GetVisualChildren().Count), content);
                 Load(content);
             }
         }

@@ -190,7 +190,7 @@ namespace SolraBex.Tests
 
             await PlatformServices.RunOnMainThreadAsync(() =>
             {
-                s.Host.Page.Layout(new Rect(0, 0, 1000, 1800));
+                ((IView)s.Host.Page).Arrange(new Rect(0, 0, 1000, 1800));
                 return Task.CompletedTask;
             });
 
