@@ -89,7 +89,14 @@ namespace SolraBex.Host
                     yield return item;
         }
 
-        public IEnumerable<T> Find<T>() where T : Element => Walk(Window).Select(e => e.Element).OfType<T>();
+        /// <summary>
+        /// The views of a type on the screen, read on the main thread.
+        /// </summary>
+        public IEnumerable<T> Find<T>() where T : Element
+        {
+            List<T> find() => Walk(Window).Select(e => e.Element).OfType<T>().ToList();
+            return MainThread.IsMainThread ? find() : PlatformServices.RunOnMainThreadAsync(() => Task.FromResult(find())).GetAwaiter().GetResult();
+        }
 
         /// <summary>
         /// The screen as text, read on the main thread.
