@@ -6,12 +6,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using SolraBex.Control;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using Microsoft.UI.Dispatching;
 
 
 namespace SolraBex.ViewModel
@@ -49,10 +47,10 @@ namespace SolraBex.ViewModel
         string _postingStatus = string.Empty;
 
         [ObservableProperty]
-        string _peltaViaObjetCode = string.Empty;
+        string _pELTAVIAObjetCode = string.Empty;
 
         [ObservableProperty]
-        string _peltaViaObjetClassCode = string.Empty;
+        string _pELTAVIAObjetClassCode = string.Empty;
 
         [ObservableProperty]
         string _storyKindText = string.Empty;
@@ -93,6 +91,8 @@ namespace SolraBex.ViewModel
         
         public SelviMexCoverViewModel(VelleRio.CloudService.Azure.TableDataEntity.SelviMexDataEntity  entity)
         {
+            Entity = entity;
+            Guid = entity.RowKey;
             CommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "Select" };
             LongPressCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "LongPressSelect" };
             MoreMneuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
@@ -160,7 +160,7 @@ namespace SolraBex.ViewModel
                     TitleText = entity.TitleText;
                     AbstractText = entity.AbstractText;
 
-                    TimeStamp = entity.DocumentCreationTimeStamp.Date.ToLocalTime().ToLongDateString();
+                    TimeStamp = entity.DocumentCreationTimeStamp.ToLocalTime().Date.ToLongDateString();
 
                     PELTAVIAObjetCode = entity.PELTAVIAObjetCode;
                     PELTAVIAObjetClassCode = entity.PELTAVIAObjetClassCode;
