@@ -6,7 +6,11 @@
 // lays the page out at a screen size, raises its Appearing, raises Loaded on every view, realises
 // each CollectionView's items from its ItemTemplate (content, BindingContext, Loaded) as its
 // items come and go, gives each CollectionView a handler so that its ScrollTo requests are raised
-// (and the item scrolled to is remembered), and prints the screen as text. VisualElement.SendLoaded and
+// (and the item scrolled to is remembered), gives the window and its page handlers so that MAUI
+// subscribes the window's alert manager, and holds the action sheets the page asks for, as a
+// platform shows its native sheet, until a button is tapped (the alert manager finds this answer
+// among the window's services under the key "Microsoft.Maui.Controls.DisplayActionSheet"), and
+// prints the screen as text. VisualElement.SendLoaded and
 // TapGestureRecognizer.SendTapped are internal to MAUI, and which properties are bound is read
 // from BindableObject's internal property table, all by reflection.
 using System.Collections;
@@ -15,6 +19,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Input;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Handlers;
 
@@ -44,6 +49,11 @@ namespace SolraBex.Host
         public Page Page => Window.Page;
 
         /// <summary>
+        /// The action sheet on the screen, until one of its buttons is tapped.
+        /// </summary>
+        public ActionSheetArguments ActionSheet { get; private set; }
+
+        /// <summary>
         /// Starts the app as a platform would and shows its window's page at the given size.
         /// </summary>
         public static Task<AppHost> StartAsync(double width = 1920, double height = 1080)
@@ -56,6 +66,8 @@ namespace SolraBex.Host
                 host.Application = mauiApp.Services.GetRequiredService<IApplication>();
                 host.Window = (Window)host.Application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
                 ((IView)host.Page).Arrange(new Rect(0, 0, width, height));
+                host.Window.Handler = new WindowHandler(new MauiContext(new WindowServices(mauiApp.Services, host.ShowActionSheet)));
+                host.Page.Handler = new PageHandler(new MauiContext(mauiApp.Services));
                 host.Page.SendAppearing();
                 host.Load(host.Page);
                 return Task.FromResult(host);
@@ -73,6 +85,26 @@ namespace SolraBex.Host
                     sendTapped.Invoke(tap, new object[] { view, null });
                 return Task.CompletedTask;
             });
+        }
+
+        /// <summary>
+        /// Taps a button of the action sheet on the screen by its text; the cancel button's text cancels.
+        /// </summary>
+        public Task TapActionSheetAsync(string button)
+        {
+            return PlatformServices.RunOnMainThreadAsync(() =>
+            {
+                var sheet = ActionSheet;
+                ActionSheet = null;
+                sheet.SetResult(button);
+                return Task.CompletedTask;
+            });
+        }
+
+        Task<string> ShowActionSheet(Page page, ActionSheetArguments sheet)
+        {
+            ActionSheet = sheet;
+            return sheet.Result.Task;
         }
 
         /// <summary>
@@ -256,5 +288,46 @@ namespace SolraBex.Host
         }
 
         protected override object CreatePlatformView() => new object();
+    }
+
+    /// <summary>
+    /// The platform side of the window, whose services answer its alert manager.
+    /// </summary>
+    sealed class WindowHandler : ElementHandler<Window, object>
+    {
+        public WindowHandler(IMauiContext context) : base(new PropertyMapper<Window, WindowHandler>())
+        {
+            SetMauiContext(context);
+        }
+
+        protected override object CreatePlatformElement() => new object();
+    }
+
+    /// <summary>
+    /// The platform side of the page: with it set, the window subscribes its alert manager.
+    /// </summary>
+    sealed class PageHandler : ViewHandler<Page, object>
+    {
+        public PageHandler(IMauiContext context) : base(new PropertyMapper<Page, PageHandler>())
+        {
+            SetMauiContext(context);
+        }
+
+        protected override object CreatePlatformView() => new object();
+    }
+
+    /// <summary>
+    /// The window's services: the app's, and the platform's action sheet, which the host holds until
+    /// a button is tapped.
+    /// </summary>
+    sealed class WindowServices(IServiceProvider services, Func<Page, ActionSheetArguments, Task<string>> actionSheet) : IKeyedServiceProvider
+    {
+        public object GetService(Type serviceType) => services.GetService(serviceType);
+
+        public object GetKeyedService(Type serviceType, object serviceKey) =>
+            serviceKey is "Microsoft.Maui.Controls.DisplayActionSheet" ? actionSheet : ((IKeyedServiceProvider)services).GetKeyedService(serviceType, serviceKey);
+
+        public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service for {serviceType} under {serviceKey}.");
     }
 }

@@ -52,8 +52,8 @@ public static class LocalizedActionSheet
     }
 
     /// <summary>
-    /// Shows an action sheet with a cancel button on the current Shell,
-    /// returning your actionKey, or null if cancelled.
+    /// Shows an action sheet with a cancel button on the current Shell (without one, on the page
+    /// of the view's window), returning your actionKey, or null if cancelled.
     /// </summary>
     public static async Task<string> DisplayLocalizedActionSheetAsync(
         this ContentView view,
@@ -65,8 +65,8 @@ public static class LocalizedActionSheet
         var cancel = cancelKey;
 
         var labels = options.Select(o => o.Item1).ToArray();
-        // The sheet is shown on Shell.Current, not on the page that contains this view.
-        var page = (Page)Shell.Current;
+        // The sheet is shown on Shell.Current; an app without a Shell shows it on this view's window page.
+        var page = (Page)Shell.Current ?? view.Window.Page;
         var tapped = await page.DisplayActionSheetAsync(title, cancel, null, labels);
 
         // Empty or cancel tapped → null
