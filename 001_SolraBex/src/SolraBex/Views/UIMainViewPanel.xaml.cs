@@ -1,11 +1,18 @@
 using SolraBex.ViewModel;
-using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.ApplicationModel;
 
 namespace SolraBex.Views;
 
 public partial class UIMainViewPanel : ContentView
 {
+	public UIMainViewPanel()
+	{
+		InitializeComponent();
+		// The page's timer sends the next cover to show; the grid scrolls to it.
+		WeakReferenceMessenger.Default.Register<ViewActionMessage>(this, (r, m) => ((UIMainViewPanel)r).ProcessTextWebviewOpenCloseCommand(m.Value));
+	}
+
 	private async void ProcessTextWebviewOpenCloseCommand(CommandParamData msg)
 	{
 		if (this.BindingContext is SelmeRaMainPageViewModel model && !string.IsNullOrEmpty(msg.CommandParamOption))
