@@ -18,11 +18,16 @@ namespace SolraBex.Tests
         static string Users => PELTAVIAObjetServiceManager.UserPublicContainer;
         static string Books => PELTAVIAObjetServiceManager.SelviMexDataContainer;
 
+        /// <summary>
+        /// The app started by the host stand-in, so that IPlatformApplication.Current gives the image
+        /// resizer that MauiProgram registers.
+        /// </summary>
+        static readonly Lazy<Task<AppHost>> host = new(() => AppHost.StartAsync());
+
         static async Task StartAsync()
         {
             await Storage.ReadyAsync();
-            PlatformServices.Start();
-            TemporaryPlatformApplication.Start();
+            await host.Value;
         }
 
         static async Task<PELTAVIAPlatformUserSignInItemEntity> NewUserAsync(byte[] picture)
