@@ -12,3 +12,11 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/10002) 2>/dev/null; then
   AZURITE_PID=$!
   for _ in $(seq 60); do (exec 3<>/dev/tcp/127.0.0.1/10002) 2>/dev/null && break; sleep 0.5; done
 fi
+
+# Stops Azurite when this script started it; its first SIGTERM only begins a graceful close.
+stop_azurite() {
+  [ -n "${AZURITE_PID:-}" ] || return 0
+  kill "$AZURITE_PID" 2>/dev/null
+  for _ in $(seq 10); do kill -0 "$AZURITE_PID" 2>/dev/null || return 0; sleep 0.5; done
+  kill -9 "$AZURITE_PID" 2>/dev/null
+}

@@ -5,5 +5,5 @@ cd "$(dirname "$0")"
 source ./azurite.sh
 dotnet test SolraBex.sln "$@"
 rc=$?
-[ -n "${AZURITE_PID:-}" ] && kill "$AZURITE_PID" 2>/dev/null
+stop_azurite
 exit $rc

@@ -7,5 +7,5 @@ source ./azurite.sh
 dotnet build examples/Host -nologo -v q "-clp:ErrorsOnly;NoSummary" >&2 &&
   dotnet run --no-build --project examples/Host "$@"
 rc=$?
-[ -n "${AZURITE_PID:-}" ] && kill "$AZURITE_PID" 2>/dev/null
+stop_azurite
 exit $rc
