@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Behaviors;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
-using SkiaSharp;
 using SolraBex.Host;
 using SolraBex.ViewModel;
 using SolraBex.Views;
@@ -39,8 +38,8 @@ namespace SolraBex.Tests
                 CoverImage = $"cover-{user}.png", DocumentCreationTimeStamp = new DateTimeOffset(2026, 5, 1, 20, 0, 0, TimeSpan.Zero)
             };
             await manager.SaveTableDataAsync(new PELTAVIAPlatformUserSignInItemEntity { PartitionKey = "User", RowKey = user, UserID = user, UserName = "Hana Kim", UserPhotoThumbnail = $"avatar-{user}.png" });
-            await blobs.GetBlobContainerClient(PELTAVIAObjetServiceManager.UserPublicContainer).GetBlobClient($"avatar-{user}.png").UploadAsync(Png(), true);
-            await blobs.GetBlobContainerClient(PELTAVIAObjetServiceManager.SelviMexDataContainer).GetBlobClient(book.CoverImage).UploadAsync(Png(), true);
+            await blobs.GetBlobContainerClient(PELTAVIAObjetServiceManager.UserPublicContainer).GetBlobClient($"avatar-{user}.png").UploadAsync(new BinaryData(TestBlobs.Png(600, 800)), true);
+            await blobs.GetBlobContainerClient(PELTAVIAObjetServiceManager.SelviMexDataContainer).GetBlobClient(book.CoverImage).UploadAsync(new BinaryData(TestBlobs.Png(600, 800)), true);
             await manager.SaveSelviMexDataEntityAsync(book);
             await manager.SaveSelviMexDataEntityAsync(new SelviMexDataEntity(missingCover, user) { TitleText = "No Cover", CoverImage = $"gone-{missingCover}.png" });
             await manager.SaveSelviMexDataEntityAsync(new SelviMexDataEntity(noAuthor, Storage.NewGuid()) { TitleText = "Nobody's" });
@@ -50,14 +49,6 @@ namespace SolraBex.Tests
 
             var host = await AppHost.StartAsync();
             return new Screen(host, (SelmeRaMainPageViewModel)host.Page.BindingContext, book, missingCover, noAuthor);
-        }
-
-        static BinaryData Png()
-        {
-            using var bitmap = new SKBitmap(600, 800);
-            bitmap.Erase(SKColors.Teal);
-            using var image = SKImage.FromBitmap(bitmap);
-            return new BinaryData(image.Encode(SKEncodedImageFormat.Png, 90).ToArray());
         }
 
         static async Task Until(Func<bool> done)
