@@ -1,5 +1,6 @@
 using Azure.Storage.Blobs;
 using CommunityToolkit.Maui.Behaviors;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
@@ -77,7 +78,7 @@ namespace SolraBex.Tests
         [InlineData("0123456789ABCDEFGHJKMNPQRSTVWXYZ0123")]
         public async Task LicenceOverlayStaysUpWithoutAValidKey(string key)
         {
-            // Made-up seed and secret, so that a well-formed key reaches the signature check.
+            // Made-up seed and secret; the well-formed key stops at its version byte ("unsupported version").
             Environment.SetEnvironmentVariable(SelmeRaMainPageViewModel.LicenseKeySetting, key);
             Environment.SetEnvironmentVariable(SelmeRaMainPageViewModel.LicenseSeedSetting, "TEST|NOWHERE|0000|2030-01-01T00:00:00.0000000+00:00");
             Environment.SetEnvironmentVariable(SelmeRaMainPageViewModel.LicenseSecretSetting, "not-a-secret");
@@ -215,14 +216,28 @@ namespace SolraBex.Tests
         }
 
         [Fact]
-        public void EmptyBookTableLeavesTheGridEmptyAndTheTimerQuiet()
+        public void TicksWithNoCoversSendNothingAndDoNotThrow()
         {
             var viewModel = new SelmeRaMainPageViewModel();
+            // The hosts' page timers send from their own threads; only sends from this one count.
+            int thread = Environment.CurrentManagedThreadId;
+            var sent = new List<ViewActionMessage>();
+            WeakReferenceMessenger.Default.Register<List<ViewActionMessage>, ViewActionMessage>(sent, (list, m) =>
+            {
+                if (Environment.CurrentManagedThreadId == thread)
+                    list.Add(m);
+            });
+            try
+            {
+                viewModel.SysTimerElpased(0);
+                viewModel.SysTimerElpased(SelmeRaMainPageViewModel.ScrollTickInterval);
+            }
+            finally
+            {
+                WeakReferenceMessenger.Default.Unregister<ViewActionMessage>(sent);
+            }
 
-            viewModel.SysTimerElpased(0);
-            viewModel.SysTimerElpased(SelmeRaMainPageViewModel.ScrollTickInterval);
-
-            Assert.Empty(viewModel.PELTAVIAObjetItems);
+            Assert.Empty(sent);
         }
     }
 }

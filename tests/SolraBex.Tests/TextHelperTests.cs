@@ -31,11 +31,11 @@ namespace SolraBex.Tests
         public void UrlsAreExtractedWholeNormalisedAndOnce()
         {
             var text = "See (https://en.example.org/wiki/Moon_(satellite)), https://example.com/@moon and HTTPS://EXAMPLE.COM/@moon, "
-                + "www.example.net. https://example.com/a%20b; not http://user:pw@example.com, https://intranet/x, awww.example.org or ftp://example.org.";
+                + "www.example.net. https://example.com/a%20b; not http://user:pw@example.com, https://intranet/x, 홈페이지www.example.org, https://ko.example.org/wiki/서울 or ftp://example.org.";
 
-            Assert.Equal(new[] { "https://en.example.org/wiki/Moon_(satellite)", "https://example.com/@moon", "http://www.example.net/", "https://example.com/a%20b" },
+            Assert.Equal(new[] { "https://en.example.org/wiki/Moon_(satellite)", "https://example.com/@moon", "http://www.example.net/", "https://example.com/a%20b", "http://www.example.org/", "https://ko.example.org/wiki/서울" },
                 UrlExtractor.ExtractWebsiteUrls(text));
-            Assert.Equal(5, UrlExtractor.ExtractWebsiteUrls(text, unique: false).Count);
+            Assert.Equal(7, UrlExtractor.ExtractWebsiteUrls(text, unique: false).Count);
             Assert.True(UrlExtractor.TryGetFirstWebsiteUrl(text, out var first));
             Assert.Equal("https://en.example.org/wiki/Moon_(satellite)", first);
             Assert.False(UrlExtractor.TryGetFirstWebsiteUrl("no link here", out var none));

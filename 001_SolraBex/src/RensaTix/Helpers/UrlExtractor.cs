@@ -10,7 +10,7 @@ namespace RensaTix.Helpers
     {
         private static readonly Regex UrlRegex = new Regex(
             // http/https 또는 www.로 시작하는 링크 토큰
-            @"(?:(?:https?):\/\/|\bwww\.)[^\s<>]+",
+            @"(?:(?:https?):\/\/|www\.)[^\s<>]+",
             RegexOptions.IgnoreCase | RegexOptions.Compiled
         );
 
@@ -113,8 +113,8 @@ namespace RensaTix.Helpers
             if (!uri.Host.Contains('.') && !uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
                 return false;
 
-            // 웹 링크는 http/https → 그대로 문자열 반환 (escaped, so "%20" stays)
-            normalized = uri.AbsoluteUri;
+            // 웹 링크는 http/https → 그대로 문자열 반환 ("%20" stays "%20")
+            normalized = uri.ToString().Replace(" ", "%20");
             return true;
         }
 

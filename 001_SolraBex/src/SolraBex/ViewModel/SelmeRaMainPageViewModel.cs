@@ -31,7 +31,7 @@ namespace SolraBex.ViewModel
         private bool _isStarted;
 
         [ObservableProperty]
-        bool _isLicenseInactive;
+        bool _isLicenseInactive = true;
 
         [ObservableProperty]
         bool _isSelviMexContentViewVisible;
