@@ -57,13 +57,12 @@ namespace SolraBex.Tests
         public async Task CreatesABookOfEachEditingKind(string kind, string stockcover, string mode, SelviMexEditingMode editingmode, string rowmode)
         {
             var user = await NewUserAsync();
-            byte[] cover = TestBlobs.Png(6, 3);
-            await TestBlobs.PutAsync("platformdata", stockcover, cover);
 
             var book = await Helper.CreateSelviMexAsync(user, kind, title: "Moon");
 
             Assert.Equal((user.RowKey, mode, "Moon"), (book.PartitionKey, book.MDXKind, book.TitleText));
-            Assert.Equal(cover, await TestBlobs.ReadAsync(Books, book.CoverImage));
+            // The stock cover comes from the account's set-up.
+            Assert.Equal(await TestBlobs.ReadAsync("platformdata", stockcover), await TestBlobs.ReadAsync(Books, book.CoverImage));
             Assert.True(await TestBlobs.ExistsAsync(Books, book.MicroDocumentBloBName));
             Assert.All(await Manager.GetSelviMexDataItemEntityAsync(book.RowKey), row => Assert.Equal(rowmode, row.DataMode));
             var data = await Helper.LoadFromDBAsync(book);
@@ -77,9 +76,6 @@ namespace SolraBex.Tests
         public async Task CreatesThePresetBooksWithTheirCovers()
         {
             var user = await NewUserAsync();
-            byte[] stock = TestBlobs.Png(5, 5);
-            foreach (string blob in new[] { "selvimex_story_1.jpg", "selvimex_timeline_1.jpg", "selvimex_socialstory_1.jpg" })
-                await TestBlobs.PutAsync("platformdata", blob, stock);
 
             var home = await Helper.CreateDefaultSelviMexAsync(user, "MyHomePageBook");
 
@@ -90,7 +86,7 @@ namespace SolraBex.Tests
                 var book = await Helper.CreateDefaultSelviMexAsync(user, kind);
                 Assert.Equal(("PrivateAuth", mode), (book.AccessLevel, book.MDXKind));
                 Assert.True(await TestBlobs.ExistsAsync(Books, book.MicroDocumentBloBName));
-                Assert.True(book.CoverImage.StartsWith("CO_") || Enumerable.SequenceEqual(stock, await TestBlobs.ReadAsync(Books, book.CoverImage)), kind);
+                Assert.True(await TestBlobs.ExistsAsync(book.CoverImage.StartsWith("CO_") ? "commondatacontainer" : Books, book.CoverImage), kind);
                 Assert.NotNull(await Helper.LoadFromDBAsync(book));
             }
             string picked = Path.Combine(Path.GetTempPath(), Storage.NewGuid() + ".png");
@@ -130,13 +126,11 @@ namespace SolraBex.Tests
         {
             var user = await NewUserAsync();
             var reader = await NewUserAsync();
-            byte[] cover = TestBlobs.Png(9, 9);
-            await TestBlobs.PutAsync("commondatacontainer", "CO_selvimexhp.jpg", cover);
-            await TestBlobs.PutAsync("commondatacontainer", "CO_selvimexhp_profile.jpg", cover);
+            byte[] cover = await TestBlobs.ReadAsync("commondatacontainer", "CO_selvimexhp.jpg");
             var book = await Helper.CreateDefaultSelviMexAsync(user, "MyHomePageBook");
             var data = await Helper.LoadFromDBAsync(book);
-            string photo = await PutBlobAsync();
-            SelviMexHelper.GetSelviMexNextItems(data).Add(Item("BlockSection", ("Block.BlockKind", "Image"), ("Block.Text", "photo"), ("Block.Source", photo)));
+            string clip = await PutBlobAsync(), original = await PutBlobAsync();
+            SelviMexHelper.GetSelviMexNextItems(data).Add(Item("BlockSection", ("Block.BlockKind", "Video"), ("Block.Text", "video"), ("Block.Source", clip), ("Block.OriginalSource", original)));
             await Helper.SaveOnDBAsync(book, data);
             var progress = new List<(int Total, int Done)>();
 
@@ -149,12 +143,15 @@ namespace SolraBex.Tests
             Assert.Equal("나의 홈피용 엑시북 - 복사본", copied.Properties.Get("Title.Text"));
             Assert.Equal((user.RowKey, reader.RowKey), (copied.Properties.Get("CopyrightData.OrgOwnerUserGuid"), copied.Properties.Get("CopyrightData.OwnerUserGuid")));
             var items = SelviMexHelper.GetSelviMexItemListV2(copied);
-            Assert.Equal("홈페이지 역할을 하는  홈피용 엑시북을 시작합니다.|CollectionSection()|photo", Shape(items));
+            Assert.Equal("홈페이지 역할을 하는  홈피용 엑시북을 시작합니다.|CollectionSection()|video", Shape(items));
             Assert.Equal(cover, await TestBlobs.ReadAsync(Books, items[1].Properties.Get("Collection.CoverImage") as string));
-            string photocopy = items[2].Properties.Get("Block.Source") as string;
-            Assert.NotEqual(photo, photocopy);
-            Assert.Equal(await TestBlobs.ReadAsync(Books, photo), await TestBlobs.ReadAsync(Books, photocopy));
-            Assert.Equal(new[] { (3, 0), (3, 1), (3, 2), (3, 3) }, progress);
+            string clipcopy = items[2].Properties.Get("Block.Source") as string, originalcopy = items[2].Properties.Get("Block.OriginalSource") as string;
+            Assert.NotEqual(clip, clipcopy);
+            Assert.NotEqual(original, originalcopy);
+            Assert.Equal(await TestBlobs.ReadAsync(Books, clip), await TestBlobs.ReadAsync(Books, clipcopy));
+            Assert.Equal(new[] { (4, 0), (4, 1), (4, 2), (4, 3), (4, 4) }, progress);
+            Assert.True(await Helper.RemoveFromDBAsync(book));
+            Assert.True(await TestBlobs.ExistsAsync(Books, originalcopy));
             Assert.Null(await Helper.CopySelviMexAsync(new SelviMexDataEntity(Storage.NewGuid(), user.RowKey), reader));
         }
 

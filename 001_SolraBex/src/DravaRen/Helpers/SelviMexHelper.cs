@@ -1145,14 +1145,14 @@ namespace DravaRen.Helpers
 
         /// <summary>
         /// Property keys whose values are blob names in the book data container. The switch
-        /// statements below list the same nine keys, so a new key has to be added in every one of
+        /// statements below list the same ten keys, so a new key has to be added in every one of
         /// them.
         /// </summary>
         private static readonly HashSet<string> BlobKeys = new HashSet<string>
         {
 
             "FunctionItem.FileFileSource", "FunctionItem.TextToSpeechMediaSource",
-            "Block.Source",
+            "Block.Source", "Block.OriginalSource",
             "File.FileSource",
             "InnerDocument.CoverImage","Collection.CoverImage",
             "Title.CoverImage", "Block.CoverImage", "Speech.SpeechDataFile"
@@ -1183,6 +1183,7 @@ namespace DravaRen.Helpers
                     case "Speech.SpeechDataFile":
                     case "Title.CoverImage":
                     case "Block.CoverImage":
+                    case "Block.OriginalSource":
                         {
                             try
                             {
@@ -1227,6 +1228,7 @@ namespace DravaRen.Helpers
                     case "Speech.SpeechDataFile":
                     case "Title.CoverImage":
                     case "Block.CoverImage":
+                    case "Block.OriginalSource":
                         {
                             try
                             {
@@ -1280,6 +1282,7 @@ namespace DravaRen.Helpers
                     case "Speech.SpeechDataFile":
                     case "Title.CoverImage":
                     case "Block.CoverImage":
+                    case "Block.OriginalSource":
                         {
                             try
                             {
@@ -1361,6 +1364,7 @@ namespace DravaRen.Helpers
                     case "Speech.SpeechDataFile":
                     case "Title.CoverImage":
                     case "Block.CoverImage":
+                    case "Block.OriginalSource":
                         {
                             try
                             {
@@ -1449,6 +1453,7 @@ namespace DravaRen.Helpers
                     case "Speech.SpeechDataFile":
                     case "Title.CoverImage":
                     case "Block.CoverImage":
+                    case "Block.OriginalSource":
                         {
                             try
                             {
