@@ -23,10 +23,11 @@ namespace SolraBex.Tests
             Assert.Equal("first", received.MessageText);
             Assert.Equal("second", Assert.Single(await Queues.PeekAsync(queue, 32)).MessageText);
 
-            Assert.True(await Queues.UpdateVisibilityAsync(queue, received.MessageId, received.PopReceipt, TimeSpan.Zero));
+            // Extending the visibility hands back the new receipt, which the delete then takes.
+            string receipt = await Queues.UpdateVisibilityAsync(queue, received.MessageId, received.PopReceipt, TimeSpan.FromSeconds(30));
             Assert.False(await Queues.DeleteAsync(queue, received.MessageId, received.PopReceipt));
-            var again = (await Queues.ReceiveAsync(queue, 32)).Single(m => m.MessageText == "first");
-            Assert.True(await Queues.DeleteAsync(queue, again.MessageId, again.PopReceipt));
+            Assert.True(await Queues.DeleteAsync(queue, received.MessageId, receipt));
+            Assert.Equal("second", Assert.Single(await Queues.PeekAsync(queue, 32)).MessageText);
 
             Assert.True(await Queues.EnqueueAsync(queue, "third"));
             Assert.True(await Queues.ClearAsync(queue));
@@ -43,6 +44,7 @@ namespace SolraBex.Tests
             Assert.Empty(await Queues.PeekAsync(queue));
             Assert.False(await Queues.ClearAsync(queue));
             Assert.False(await Queues.DeleteAsync(queue, "id", "receipt"));
+            Assert.Null(await Queues.UpdateVisibilityAsync(queue, "id", "receipt", TimeSpan.Zero));
         }
     }
 }

@@ -79,6 +79,28 @@ namespace SolraBex.Tests
         }
 
         [Fact]
+        public async Task APageRequestThatFailsAfterTheFirstThrowsInsteadOfEndingThePaging()
+        {
+            await Storage.ReadyAsync();
+            string objet = Storage.NewGuid();
+            for (int i = 0; i < 2; i++)
+                Assert.True(await Manager.SaveTableDataAsync(new PELTAVIAObjetLinkDataEntity { PartitionKey = objet, RowKey = "R" + i }));
+            var (_, next) = await Manager.QueryTablePage<PELTAVIAObjetLinkDataEntity>(e => e.PartitionKey == objet, pageSize: 1);
+            // The link table, which no other test uses, is gone when the next page is asked for.
+            var table = new TableServiceClient(Environment.GetEnvironmentVariable(PELTAVIAObjetServiceManager.StorageSetting)).GetTableClient("axiobjetlinkdatatable");
+            await table.DeleteAsync();
+            try
+            {
+                await Assert.ThrowsAsync<Azure.RequestFailedException>(() => Manager.QueryTablePage<PELTAVIAObjetLinkDataEntity>(e => e.PartitionKey == objet, pageSize: 1, continuationToken: next));
+                Assert.Empty((await Manager.QueryTablePage<PELTAVIAObjetLinkDataEntity>(e => e.PartitionKey == objet)).page);
+            }
+            finally
+            {
+                await table.CreateIfNotExistsAsync();
+            }
+        }
+
+        [Fact]
         public async Task NoMatchGivesEmptyResults()
         {
             await Storage.ReadyAsync();

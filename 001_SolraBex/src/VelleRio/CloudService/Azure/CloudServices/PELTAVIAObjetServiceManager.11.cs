@@ -265,7 +265,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
         /// <summary>
         /// Fetches one page and hands back the token for the next one. A null token means there are
-        /// no more pages. Pass a returned token back with the same filter and select to resume.
+        /// no more pages. Pass a returned token back with the same filter and select to resume. A
+        /// failed request for a later page (one with a token) throws, so paging never ends early.
         /// </summary>
         public async Task<(IReadOnlyList<T> page, string? continuationToken)> QueryTablePage<T>(
             Expression<Func<T, bool>> filter,
@@ -290,7 +291,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 // Reached only when the pager yields no page at all.
                 return (Array.Empty<T>(), null);
             }
-            catch (RequestFailedException)
+            catch (RequestFailedException) when (continuationToken == null)
             {
                 return (Array.Empty<T>(), null);
             }

@@ -6,8 +6,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
 {
     /// <summary>
     /// Thin wrapper over one QueueServiceClient; every operation catches only
-    /// RequestFailedException, logs it and returns false or an empty array instead of throwing, so
-    /// callers must check the result.
+    /// RequestFailedException, logs it and returns false, null or an empty array instead of
+    /// throwing, so callers must check the result.
     /// </summary>
     public sealed class PELTAVIAQueueServiceManager
     {
@@ -122,18 +122,19 @@ namespace VelleRio.CloudService.Azure.CloudServices
         }
 
         /// 메시지 가시성 시간 연장(다른 소비자에게 보이지 않도록)
-        public async Task<bool> UpdateVisibilityAsync(string queueName, string messageId, string popReceipt,
+        /// Returns the message's new pop receipt, or null when the update fails.
+        public async Task<string> UpdateVisibilityAsync(string queueName, string messageId, string popReceipt,
             TimeSpan visibilityTimeout, CancellationToken ct = default)
         {
             try
             {
                 var q = GetQueue(queueName);
                 // Changes the message's pop receipt; the old receipt is no longer valid for a
-                // later delete or update.
-                await q.UpdateMessageAsync(messageId, popReceipt, visibilityTimeout: visibilityTimeout, cancellationToken: ct);
-                return true;
+                // later delete or update, so the new one is handed back.
+                var resp = await q.UpdateMessageAsync(messageId, popReceipt, visibilityTimeout: visibilityTimeout, cancellationToken: ct);
+                return resp.Value.PopReceipt;
             }
-            catch (global::Azure.RequestFailedException ex) { Trace.WriteLine($"UpdateVisibilityAsync: { ex.Message}"); return false; }
+            catch (global::Azure.RequestFailedException ex) { Trace.WriteLine($"UpdateVisibilityAsync: { ex.Message}"); return null; }
         }
 
         /// 큐 비우기
