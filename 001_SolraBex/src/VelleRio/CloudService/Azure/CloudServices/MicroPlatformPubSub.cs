@@ -47,7 +47,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             try
             {
   var service = new WebPubSubServiceClient(
-        "Endpoint=https://pubsub-service.example;AccessKey=<access-key>;Version=1.0;",
+        Environment.GetEnvironmentVariable(RensaTixWebPubSubManager.PubSubSetting),
         "dravaren");
                 var uri = service.GetClientAccessUri(roles: ["webpubsub.sendToGroup", "webpubsub.joinLeaveGroup"]);
 
@@ -101,9 +101,10 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
         public async void SendTo(string group, string data)
         {
-
-           // With a null _client the await throws inside an async void method, where nothing
-           // catches it.
+            try
+            {
+           // With a null _client (Start not done or failed) the await throws; it is caught here,
+           // since nothing outside an async void method can.
            await _client?.SendToGroupAsync(
                      group: @group,
                      content: BinaryData.FromString(data),
@@ -112,6 +113,11 @@ namespace VelleRio.CloudService.Azure.CloudServices
                      noEcho: true,
                      fireAndForget: false,
                      cancellationToken: default);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine($"{this.GetType().Name}= {e.Message}{e.InnerException?.Message} {e.StackTrace}");
+            }
         }
 
     }

@@ -33,6 +33,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// </summary>
         public bool IsStarted { get; set; } = false;
 
+        /// <summary>
+        /// The environment variable that holds the Web PubSub connection string with its access
+        /// key, so that no key is built into the app; while it is unset no client starts.
+        /// </summary>
+        public const string PubSubSetting = "SOLRABEX_PUBSUB";
+
         private WebPubSubClient _client;
 
         public async Task StartAsync()
@@ -41,7 +47,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             try
             {
                 var service = new WebPubSubServiceClient(
-       "Endpoint=https://pubsub-service.example;AccessKey=<access-key>;Version=1.0;",
+       Environment.GetEnvironmentVariable(PubSubSetting),
        "PELTAVIAAgentHub");
                 // The client URI allows only sending to and joining or leaving groups.
                 var uri = service.GetClientAccessUri(roles: ["webpubsub.sendToGroup", "webpubsub.joinLeaveGroup"]);
@@ -58,8 +64,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 // missed.
                 await _client.StartAsync();
 
-                // 등록된 그룹 재가입
-                foreach (var g in _groups)
+                // 등록된 그룹 재가입 (a copy, since Connect and DisConnect may change the set
+                // while a join is awaited)
+                foreach (var g in _groups.ToArray())
                     await _client.JoinGroupAsync(g);
             }
             catch
@@ -113,9 +120,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
             }
             catch (Exception ex)
             {
-                // 상태 초기화
-                _groups.Clear();
-                // Groups were cleared just before, so the restarted client rejoins none of them.
+                // 상태 초기화: only the group that failed is forgotten; the restarted client
+                // rejoins every other registered group.
+                _groups.Remove(group);
                 await RestartAsync();
                 WeakReferenceMessenger.Default.Send(new MessageData() { Command = "RensaTixWebPubSubManager_Connect", CommandParam = $"{ex.Message} {ex.StackTrace} {ex.InnerException?.Message}" }, "GlobalMessage");
             }
@@ -155,12 +162,13 @@ namespace VelleRio.CloudService.Azure.CloudServices
         {
             try
             {
-                // Removed first so a StartAsync below does not rejoin the group being left.
+                // Removed first so a restart below does not rejoin the group being left.
                 _groups.Remove(group);
-                // 소켓 상태 확보
+                // 소켓 상태 확보: RestartAsync stops and disposes a client that is not connected
+                // before a new one is built.
                 if (!IsStarted || _client == null)
                 {
-                    await StartAsync();
+                    await RestartAsync();
                 }
 
                 // 보내기 가능 상태일 때만 보냄
