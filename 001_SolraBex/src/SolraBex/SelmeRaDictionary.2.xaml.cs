@@ -95,21 +95,21 @@ namespace SolraBex
                         // reading Title, Slug or Description on them throws.
                         List<GenericComboBoxViewModel> items1 = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
 
-                        var title = items1.Select(x => x.Title).ToList().FirstOrDefault();
+                        var title = items1.Select(x => x.Title).ToList().LastOrDefault();
                         viewModel.PRLivestreamCombo = title;
 
-                        var slugs = items1.Select(x => x.Slug).ToList().FirstOrDefault();
+                        var slugs = items1.Select(x => x.Slug).ToList().LastOrDefault();
                         viewModel.PRLivestreamComboSlug = slugs;
 
-                        var desc = items1.Select(x => x.Description).ToList().FirstOrDefault();
+                        var desc = items1.Select(x => x.Description).ToList().LastOrDefault();
                         viewModel.PRLivestreamComboDescription = desc;
 
                         var finalSelection = items1.LastOrDefault();
-                        // The last item in the list gets the check mark, while the title, slug and
-                        // description above come from the first item, so with two or more items
-                        // the stored fields and the checked entry can differ. Its Title must be a
-                        // key in PRLivestreamComboSelected.
-                        viewModel.PRLivestreamComboSelected[finalSelection.Title].IsChecked = true;
+                        // The last item in the list gets the check mark, and the title, slug and
+                        // description above come from it too; a cleared selection (an empty list)
+                        // checks none. Its Title must be a key in PRLivestreamComboSelected.
+                        if (finalSelection != null)
+                            viewModel.PRLivestreamComboSelected[finalSelection.Title].IsChecked = true;
                     }
                     else
                     {

@@ -199,11 +199,19 @@ public class PELTAVIAChatSpeechRecognizerHelper
             await Task.Delay(200);
             try
             {
+                    // Set while recognition runs; the Recognized, Canceled and SessionStopped
+                    // handlers clear it.
+                    isTranscribing = true;
                     await recognizer.RecognizeOnceAsync();
                 }
-                catch (Exception ex) { Trace.WriteLine("ex.Message =" + ex.Message); }
-                // The flag is set after RecognizeOnceAsync returns, even when it failed.
-                isTranscribing = true;
+                catch (Exception ex)
+                {
+                    // No recognizer yet (setup not done, or permission denied) or a failed start:
+                    // the caller gets (false, null) as for a canceled session.
+                    Trace.WriteLine("ex.Message =" + ex.Message);
+                    isTranscribing = false;
+                    _function?.Invoke(false, null);
+                }
             
         }
         catch (Exception ex)

@@ -49,6 +49,8 @@ namespace RensaTix.Helpers
                     // pauses.
                     config.SetProperty(PropertyId.SpeechServiceConnection_EndSilenceTimeoutMs, "1800"); // 기본 5000ms, 너무 길면 종료 안 됨
                     config.SetProperty(PropertyId.Speech_SegmentationSilenceTimeoutMs, "1500"); // 꼭 필요하면 조정
+                    // The detailed format carries the NBest list that TryGetItnDigits reads.
+                    config.OutputFormat = OutputFormat.Detailed;
 
                     using var audioConfig = AudioConfig.FromDefaultMicrophoneInput();
                     recognizer = new SpeechRecognizer(config, "ko-kr", audioConfig);
@@ -163,14 +165,19 @@ namespace RensaTix.Helpers
                 // 단발 인식 시작
                 try
                 {
+                    // Set while recognition runs; the Recognized, Canceled and SessionStopped
+                    // handlers clear it.
+                    isTranscribing = true;
                     await recognizer.RecognizeOnceAsync();
                 }
                 catch (Exception ex)
                 {
+                    // No recognizer yet (setup not done, or permission denied) or a failed start:
+                    // the caller gets (false, null) as for a canceled session.
                     Trace.WriteLine("ex.Message =" + ex.Message);
+                    isTranscribing = false;
+                    _function?.Invoke(false, null);
                 }
-                // This is set only after RecognizeOnceAsync has returned or thrown.
-                isTranscribing = true;
             }
             catch(Exception ex)
             {

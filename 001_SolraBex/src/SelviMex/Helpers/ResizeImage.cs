@@ -72,7 +72,7 @@ namespace SelviMex.Helpers
         {
             try
             {
-                using (System.IO.FileStream stream = System.IO.File.OpenWrite(outputPath))
+                using (System.IO.FileStream stream = System.IO.File.Create(outputPath))
                 {
 
                     var inputImage = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(input);
@@ -130,7 +130,7 @@ namespace SelviMex.Helpers
                         // 750x1500.
                         var resModel = inputImage.Downsize(longlength, true);
 
-                        using (System.IO.FileStream outStream = System.IO.File.OpenWrite(outputPath))
+                        using (System.IO.FileStream outStream = System.IO.File.Create(outputPath))
                         {
                             // The output format follows the input file's extension; any other
                             // extension writes nothing and leaves the output file empty.
@@ -189,7 +189,7 @@ namespace SelviMex.Helpers
 
 
 
-                        using (System.IO.FileStream outStream = System.IO.File.OpenWrite(outputPath))
+                        using (System.IO.FileStream outStream = System.IO.File.Create(outputPath))
                         {
                             resModel.Save(outStream);
                         }

@@ -110,10 +110,17 @@ namespace SolraBex.ViewModel
 
             // The constructor does not wait for loading. Content is filled in later on the main
             // thread, and the bound properties update as each value arrives. Exceptions from the
-            // load never reach the caller.
+            // load never reach the caller; they are traced here, where nothing else observes them.
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                await LoadContent(entity);
+                try
+                {
+                    await LoadContent(entity);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.WriteLine($"{this.GetType().Name}= {ex.Message}{ex.InnerException?.Message} {ex.StackTrace}");
+                }
             });
         }
         async Task LoadContent(PELTAVIAObjetDataEntity entity)
