@@ -112,6 +112,10 @@ namespace Syncfusion.Maui.TreeView
         /// <param name="e">The EventArgs.</param>
         private static void LongPressTimer_Tick(object? sender, EventArgs e)
         {
+            // Only the pressed item's own timer raises the long press and is stopped here; a tick
+            // from an earlier item's timer does neither, and that item's release stops its timer.
+            if (treeViewItem?.LongPressTimer != sender)
+                return;
             if (treeViewItem != null && treeViewItem.TreeViewItemInfo != null)
             {
                 var treeView = treeViewItem.TreeViewItemInfo.TreeView;

@@ -20,11 +20,13 @@ namespace SolraBex
             sysTimerElpased.IsRepeating = true;
             sysTimerElpased.Tick += SysTimerElpased_Tick;
             sysTimerElpased.Start();
+            // Stopped while the page is away and started again when it comes back.
+            Appearing += (s, e) => sysTimerElpased.Start();
+            Disappearing += (s, e) => sysTimerElpased.Stop();
         }
 
         /// <summary>
-        /// Runs on the page's dispatcher every second for as long as the page exists; the
-        /// constructor never stops it, so ticks keep arriving while the page is hidden.
+        /// Runs on the page's dispatcher every second while the page is shown.
         /// </summary>
         private void SysTimerElpased_Tick(object sender, EventArgs e)
         {

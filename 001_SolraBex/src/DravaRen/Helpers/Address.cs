@@ -34,13 +34,12 @@ namespace DravaRen.Helpers
         public static async Task<System.Data.DataSet> GetAddress(string keyword, int cp, int cpp)
         {
 
-            // The keyword is put into the query unescaped, so spaces or '&' in it change the
-            // request.
-            var requestUrl = string.Format(AddressSearchBase, cp, cpp, keyword, _confirmKey);
+            // The keyword is escaped, so spaces, '&' or '=' in it stay part of the keyword.
+            var requestUrl = string.Format(AddressSearchBase, cp, cpp, Uri.EscapeDataString(keyword), _confirmKey);
 
 
-            WebClient cw = new WebClient();
-            var ins = new XmlTextReader(await cw.OpenReadTaskAsync(requestUrl));
+            using WebClient cw = new WebClient();
+            using var ins = new XmlTextReader(await cw.OpenReadTaskAsync(requestUrl));
             // The DTD is ignored so that a DOCTYPE in the response neither stops the parse nor is
             // processed.
             ins.DtdProcessing = DtdProcessing.Ignore;

@@ -55,8 +55,9 @@ namespace DravaRen.Helpers
                     audioPlayer.Volume = 1;
                     audioPlayer.Play();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogHelper.CreateLogWithException("Error", this.GetType().Name, ex);
                 }
             });
         }
@@ -74,15 +75,14 @@ namespace DravaRen.Helpers
             switch (kind) {
 
                 case "TickSound":
-                    // The tick player is created once and reused for every later tick.
+                    // The tick player is created once and reused for every later tick, the first
+                    // included.
                     if (TickSoundPlayer is null) {
                         var audioManager = AudioManager.Current;
                         var audioStream = await FileSystem.OpenAppPackageFileAsync("tick.wav");
                         TickSoundPlayer = audioManager.CreatePlayer(audioStream);
                     }
-                    else {
-                        TickSoundPlayer.Play();
-                    }
+                    TickSoundPlayer.Play();
                     break;
                     
                 case "Notification":
@@ -99,9 +99,7 @@ namespace DravaRen.Helpers
                         var audioStream = await FileSystem.OpenAppPackageFileAsync("clickbutton.mp3");
                         clickbuttonaudioPlayer = audioManager.CreatePlayer(audioStream);
                     }
-                    else {
-                        clickbuttonaudioPlayer.Play();
-                    }
+                    clickbuttonaudioPlayer.Play();
                     break;
 
                 case "MsgIncoming":

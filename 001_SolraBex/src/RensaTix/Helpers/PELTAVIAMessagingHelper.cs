@@ -46,10 +46,10 @@ namespace RensaTix.Helpers
                     msg.Receiver = to;
                     msg.ReceiverKind = tokind;
                     msg.Title = message;
-                    // Content is only set for text shorter than 64000 characters. Longer text
-                    // leaves Content, ContentMore and ContentKind unset. Example: 40000 characters
-                    // gives Content 0–31999 and ContentMore the last 8000. A null messagecontent
-                    // throws and is caught below, returning false.
+                    // Content is only set for text shorter than 64000 characters. Longer text does
+                    // not fit the two columns, so nothing is saved and false is returned. Example:
+                    // 40000 characters gives Content 0–31999 and ContentMore the last 8000. A null
+                    // messagecontent throws and is caught below, returning false.
                     if (messagecontent.Length < 64000)
                     {
                         msg.Content = messagecontent.Substring(0, messagecontent.Length < msgsizelimit ? messagecontent.Length : msgsizelimit);
@@ -58,6 +58,10 @@ namespace RensaTix.Helpers
                             msg.ContentMore = messagecontent.Substring(msgsizelimit, messagecontent.Length - msgsizelimit);
                         }
                         msg.ContentKind = messagecontentkind;
+                    }
+                    else
+                    {
+                        return false;
                     }
                     msg.PELTAVIAObjetGuid = axiobjetguid;
                     msg.PELTAVIAObjetKind = axiobjetkind;

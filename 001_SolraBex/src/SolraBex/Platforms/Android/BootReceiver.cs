@@ -26,8 +26,9 @@ namespace SolraBex.Platforms.Android
                     mainIntent.AddFlags(ActivityFlags.NewTask);
                     context.StartActivity(mainIntent);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Error("BootReceiver", $"Starting MainActivity after boot failed: {ex}");
                 }
             }
         }

@@ -253,6 +253,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 if (await blob.ExistsAsync())
                 {
                     global::Azure.Response<global::Azure.Storage.Blobs.Models.BlobDownloadInfo> blobToDownload = await blob.DownloadAsync(cancellationToken);
+                    // The download's content stream is released however the copy below ends.
+                    using var blobContent = blobToDownload.Value;
 
                     byte[] downloadBuffer = new byte[8192000];
 
@@ -395,9 +397,8 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 var container = _BlobServiceClient.GetBlobContainerClient(blobcontainer);
                 global::Azure.Storage.Blobs.BlobClient blob = container.GetBlobClient(refname);
-                // The delete task is started and discarded, so true is returned before the delete
-                // finishes, and any failure of the delete is never observed here.
-                _ = blob.DeleteIfExistsAsync();
+                // The delete runs to its end, so a failed delete lands in the catch and gives false.
+                blob.DeleteIfExists();
                 return true;
             }
             catch (Exception ex)

@@ -32,7 +32,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             try
             {
                 var options = new RestClientOptions(QueryUrl);
-                var client = new RestClient(options);
+                using var client = new RestClient(options);
                 var request = new RestRequest("") { Method = RestSharp.Method.Get };
                 request.AddHeader("Accept", "application/json");
                 // The data is serialized to a string first, so the body is that JSON string passed
@@ -64,7 +64,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 var options = new RestClientOptions(MicroCodeUrl)
                 {
                 };
-                var client = new RestClient(options);
+                using var client = new RestClient(options);
                 var request = new RestRequest("") { Method = Method.Get };
 
                 RestResponse response = await client.ExecuteAsync(request);
