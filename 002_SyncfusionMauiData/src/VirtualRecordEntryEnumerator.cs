@@ -12,11 +12,11 @@ namespace Syncfusion.Maui.Data
 
         private VirtualRecordsList recordsList;
 
-        private bool isdisposed = false;
+        private bool isDisposed = false;
 
         #endregion
 
-        #region field Chart
+        #region Entries
 
         private RecordEntry next = null;
 
@@ -24,7 +24,7 @@ namespace Syncfusion.Maui.Data
 
         #endregion
 
-        #region constructor chart
+        #region Constructor
 
         /// <summary>
         /// Initiate a new instance of virtual record entry enumerator.
@@ -66,7 +66,7 @@ namespace Syncfusion.Maui.Data
         protected virtual void Dispose(bool isDisposing)
         {
             // A second call does nothing.
-            if (isdisposed)
+            if (isDisposed)
                 return;
             if (isDisposing)
             {
@@ -77,7 +77,7 @@ namespace Syncfusion.Maui.Data
                 recordsList = null;
             }
 
-            isdisposed = true;
+            isDisposed = true;
         }
 
         #endregion
@@ -130,10 +130,8 @@ namespace Syncfusion.Maui.Data
                 return null;
             // The position is looked up again from the entry itself on every step, and the entry
             // after it is read at that index plus one; an entry found at 4 gives the entry at 5.
-            int current = recordsList.IndexOfRecord(next);
-            RecordEntry newnext = recordsList[++current];
-
-            return newnext;
+            int index = recordsList.IndexOfRecord(next);
+            return recordsList[index + 1];
         }
 
         #endregion
