@@ -5,7 +5,7 @@ namespace Syncfusion.Maui.TreeView
     /// </summary>
     internal class EmptyViewLabel : Label
     {
-        #region Bindable Porperties
+        #region Bindable Properties
 
         /// <summary>
         /// Identifies the <see cref="EmptyViewTextColor"/> bindable property.
@@ -131,33 +131,33 @@ namespace Syncfusion.Maui.TreeView
         #region Methods
         private static void OnEmptyViewTextColorChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is EmptyViewLabel emptyViewTextCell)
+            if (bindable is EmptyViewLabel emptyViewLabel)
             {
-                emptyViewTextCell.TextColor = emptyViewTextCell.EmptyViewTextColor;
+                emptyViewLabel.TextColor = emptyViewLabel.EmptyViewTextColor;
             }
         }
 
         private static void OnEmptyViewFontSizeChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is EmptyViewLabel emptyViewTextCell)
+            if (bindable is EmptyViewLabel emptyViewLabel)
             {
-                emptyViewTextCell.FontSize = emptyViewTextCell.EmptyViewFontSize;
+                emptyViewLabel.FontSize = emptyViewLabel.EmptyViewFontSize;
             }
         }
 
         private static void OnEmptyViewBackgroundChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is EmptyViewLabel emptyViewTextCell && emptyViewTextCell.Parent is TreeViewItem treeViewItem)
+            if (bindable is EmptyViewLabel emptyViewLabel && emptyViewLabel.Parent is TreeViewItem treeViewItem)
             {
-                treeViewItem.Background = emptyViewTextCell.EmptyViewBackground;
+                treeViewItem.Background = emptyViewLabel.EmptyViewBackground;
             }
         }
 
         private static void OnEmptyViewFontAttributesChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is EmptyViewLabel emptyViewTextCell)
+            if (bindable is EmptyViewLabel emptyViewLabel)
             {
-                emptyViewTextCell.FontAttributes = emptyViewTextCell.EmptyViewFontAttributes;
+                emptyViewLabel.FontAttributes = emptyViewLabel.EmptyViewFontAttributes;
             }
         }
         #endregion

@@ -19,7 +19,7 @@ namespace Syncfusion.Maui.TreeView
 
         #region Methods
 
-        #region Protected Methods
+        #region Internal Methods
         /// <summary>
         /// Gets the raw points of drag and drop indent view.
         /// </summary>
@@ -29,10 +29,10 @@ namespace Syncfusion.Maui.TreeView
         /// <returns>returns raw points of indent view.</returns>
         internal static Point GetRawPoints(this TreeViewItem treeViewItem, Point touchPoints, object? platformView)
         {
-            var element = (platformView as Microsoft.UI.Xaml.UIElement);
+            var element = platformView as Microsoft.UI.Xaml.UIElement;
             // Transforming against null gives coordinates relative to the window root rather than
             // the element.
-            var type = element.TransformToVisual(null).TransformPoint(new Windows.Foundation.Point(touchPoints.X, touchPoints.Y));
+            var point = element.TransformToVisual(null).TransformPoint(new Windows.Foundation.Point(touchPoints.X, touchPoints.Y));
 
             // Only right-to-left horizontal scrolling mirrors X; with a 400-wide tree a raw X of
             // 100 becomes 300.
@@ -40,10 +40,10 @@ namespace Syncfusion.Maui.TreeView
             {
                 // In RTL the any x pointer value is triggered based on scroll view. Since we are using handlers to arrange the items, we don't know the current position. 
                 // Hence getting current position on windows as per the interactions with the visual tree items.
-                type.X = ((VisualElement)treeViewItem.TreeViewItemInfo.TreeView).Width - type.X;
+                point.X = ((VisualElement)treeViewItem.TreeViewItemInfo.TreeView).Width - point.X;
             }
 
-            return new Point(type.X, type.Y);
+            return new Point(point.X, point.Y);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Syncfusion.Maui.TreeView
                     treeViewItem.IsHoldingTriggered = true;
                     // The resolver returns the origin for any element, and minus one for both
                     // coordinates is passed as the touch point.
-                    var specificPoint = new Point((Size)Point.Zero);
+                    var specificPoint = Point.Zero;
                     Func<IElement, Point?> func = (IElement element) => specificPoint;
                     var args = new LongPressEventArgs(func, new Point(-1, -1));
                     treeViewItem.OnLongPress(args);
