@@ -66,7 +66,7 @@ public static class LocalizedActionSheet
 
         var labels = options.Select(o => o.Item1).ToArray();
         // The sheet is shown on Shell.Current; an app without a Shell shows it on this view's window page.
-        var page = (Page)Shell.Current ?? view.Window.Page;
+        var page = Shell.Current ?? view.Window.Page;
         var tapped = await page.DisplayActionSheetAsync(title, cancel, null, labels);
 
         // Empty or cancel tapped → null

@@ -28,9 +28,9 @@ public class PELTAVIAChatSpeechRecognizerHelper
     {
         // This starts an async void setup and does not wait for it. Until it finishes, recognizer
         // stays null and recognition calls on it throw.
-        this.InitVoiceRecoginition();
+        this.InitVoiceRecognition();
     }
-    private async void InitVoiceRecoginition()
+    private async void InitVoiceRecognition()
     {
         // The recognizer is only built when microphone permission is granted. Otherwise recognizer
         // stays null for the life of this instance.
@@ -74,7 +74,7 @@ public class PELTAVIAChatSpeechRecognizerHelper
                         {
                             Trace.WriteLine("Recognized digits = " + args.Result.Text);
                             _function?.Invoke(true, args.Result.Text);
-                            await CancelPeformVoiceRecoginition();
+                            await CancelPerformVoiceRecognition();
                             isTranscribing = false;
                         };
 
@@ -105,13 +105,12 @@ public class PELTAVIAChatSpeechRecognizerHelper
                     }
              
                     }
-            catch (PermissionException pEx)
+            catch (PermissionException)
             {
                 // Handle permission exception
-                var s = pEx;
-                var s1 =  await this.CheckAndRequestMicrophonePermission();
+                await this.CheckAndRequestMicrophonePermission();
             }
-            Trace.WriteLine($"InitVoiceRecoginition end");
+            Trace.WriteLine($"InitVoiceRecognition end");
 
         }
     }
@@ -161,7 +160,7 @@ public class PELTAVIAChatSpeechRecognizerHelper
     /// <summary>
     /// Stopping only happens while isTranscribing is set, so a call when idle does nothing.
     /// </summary>
-    public async Task CancelPeformVoiceRecoginition()
+    public async Task CancelPerformVoiceRecognition()
     {
         if (isTranscribing)
         {
@@ -179,7 +178,7 @@ public class PELTAVIAChatSpeechRecognizerHelper
     /// Replaces the active callback, stops any running session, waits 200 ms, then runs one-shot
     /// recognition. Its errors are logged, not thrown.
     /// </summary>
-    public async Task PeformVoiceRecoginition(Action<bool,string> function)
+    public async Task PerformVoiceRecognition(Action<bool,string> function)
     {
        
         try
@@ -217,7 +216,7 @@ public class PELTAVIAChatSpeechRecognizerHelper
         catch (Exception ex)
         {
 
-            Trace.WriteLine("PeformVoiceRecoginition = " + ex.Message);
+            Trace.WriteLine("PerformVoiceRecognition = " + ex.Message);
 
         }
     }

@@ -83,7 +83,6 @@ namespace RensaTix.Helpers
                         data.Properties.Set<string>("Timestamp", DateTimeOffset.UtcNow.ToString());
                         foreach(var file in files)
                         {
-                            var ext=Path.GetExtension(file).ToLower();
                             DataItem newdata = new DataItem
                             {
                                 Guid = Guid.NewGuid().ToString().ToUpper(),

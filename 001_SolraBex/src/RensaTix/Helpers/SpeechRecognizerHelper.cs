@@ -17,7 +17,7 @@ namespace RensaTix.Helpers
 
         public SpeechRecognizerHelper()
         {
-            InitVoiceRecoginition();
+            InitVoiceRecognition();
 
         }
 
@@ -30,7 +30,7 @@ namespace RensaTix.Helpers
         /// The constructor starts this without awaiting it. The recognizer exists only after
         /// microphone permission is granted and setup has finished.
         /// </summary>
-        private async void InitVoiceRecoginition()
+        private async void InitVoiceRecognition()
         {
             if (await CheckAndRequestMicrophonePermission() != PermissionStatus.Granted)
                 return;
@@ -86,7 +86,7 @@ namespace RensaTix.Helpers
                         // even if the stop fails.
                         _function?.Invoke(true, digits);
 
-                        await CancelPeformVoiceRecoginition();
+                        await CancelPerformVoiceRecognition();
                         isTranscribing = false;
                     };
                     recognizer.SpeechStartDetected += (sender, e) =>
@@ -115,10 +115,10 @@ namespace RensaTix.Helpers
             {
                 await CheckAndRequestMicrophonePermission();
             }
-            Trace.WriteLine("InitVoiceRecoginition end");
+            Trace.WriteLine("InitVoiceRecognition end");
         }
 
-        public async Task CancelPeformVoiceRecoginition()
+        public async Task CancelPerformVoiceRecognition()
         {
             if (isTranscribing)
             {
@@ -139,7 +139,7 @@ namespace RensaTix.Helpers
         /// Stores the callback, stops any running recognition, waits 200 ms, then runs a single
         /// RecognizeOnceAsync. The result arrives through the Recognized handler.
         /// </summary>
-        public async Task PeformVoiceRecoginition(Action<bool, string> function)
+        public async Task PerformVoiceRecognition(Action<bool, string> function)
         {
             try
             {
@@ -181,7 +181,7 @@ namespace RensaTix.Helpers
             }
             catch(Exception ex)
             {
-                Trace.WriteLine("PeformVoiceRecoginition = " + ex.Message);
+                Trace.WriteLine("PerformVoiceRecognition = " + ex.Message);
             }
         }
 

@@ -19,11 +19,11 @@ namespace RensaTix.Helpers
 
         public TTSHelper()
         {
-            var _speechConfig = SpeechConfig.FromSubscription(subscriptionKey: "YOUR_SPEECH_SUBSCRIPTION_KEY", region: "koreacentral");
-            _speechConfig.SpeechSynthesisVoiceName = "ko-KR-JiMinNeural"; // 음성 설정
+            var speechConfig = SpeechConfig.FromSubscription(subscriptionKey: "YOUR_SPEECH_SUBSCRIPTION_KEY", region: "koreacentral");
+            speechConfig.SpeechSynthesisVoiceName = "ko-KR-JiMinNeural"; // 음성 설정
 
             // 기본 스피커로 출력
-            _synthesizer = new SpeechSynthesizer(_speechConfig);
+            _synthesizer = new SpeechSynthesizer(speechConfig);
         }
 
         public async Task StopSpeaking()

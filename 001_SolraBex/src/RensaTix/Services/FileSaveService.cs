@@ -9,14 +9,14 @@ namespace RensaTix.Services
             var downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
             Directory.CreateDirectory(downloads);
 
-            var winPath = Path.Combine(downloads, fileName);
+            var filePath = Path.Combine(downloads, fileName);
             // FileMode.Create overwrites an existing file of the same name; FileShare.None blocks
             // other readers during the write.
-            using (var fs = File.Open(winPath, FileMode.Create, FileAccess.Write, FileShare.None))
+            using (var fs = File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 await CopyWithProgressAsync(data, fs, progress, ct).ConfigureAwait(false);
             }
-            return winPath;
+            return filePath;
         }
 
         private static async Task CopyWithProgressAsync(Stream src, Stream dst, IProgress<long>? progress, CancellationToken ct)

@@ -24,7 +24,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// <summary>
         /// Counts as connected only once the service has assigned a connection id.
         /// </summary>
-        public bool ISConnected 
+        public bool IsConnected 
         {
            
            get
@@ -62,7 +62,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 Trace.WriteLine($"{this.GetType().Name}= {e.Message}{e.InnerException?.Message} {e.StackTrace}");
 
-                // Reset to null so ISConnected reports false after a failed start.
+                // Reset to null so IsConnected reports false after a failed start.
                 _client = null;
             }
           

@@ -43,8 +43,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 if (response?.IsSuccessStatusCode == true)
                 {
                     // Deserializing an empty content yields null, which is then returned as is.
-                    var axidata = JsonConvert.DeserializeObject<PELTAVIATalkAIServiceData>(response?.Content);
-                    return axidata;
+                    return JsonConvert.DeserializeObject<PELTAVIATalkAIServiceData>(response?.Content);
                 }
             }
             catch (Exception E)
@@ -72,8 +71,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
                 if (response?.IsSuccessStatusCode == true)
                 {
-                    var axidata = JsonConvert.DeserializeObject<PELTAVIATalkAIServiceData>(response?.Content);
-                    return axidata;
+                    return JsonConvert.DeserializeObject<PELTAVIATalkAIServiceData>(response?.Content);
                 }
             }
             catch (Exception E)

@@ -64,7 +64,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 // missed.
                 await _client.StartAsync();
 
-                // 등록된 그룹 재가입 (a copy, since Connect and DisConnect may change the set
+                // 등록된 그룹 재가입 (a copy, since Connect and Disconnect may change the set
                 // while a join is awaited)
                 foreach (var g in _groups.ToArray())
                     await _client.JoinGroupAsync(g);
@@ -158,7 +158,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             await StartAsync();
         }
 
-        public async void DisConnect(string group)
+        public async void Disconnect(string group)
         {
             try
             {
