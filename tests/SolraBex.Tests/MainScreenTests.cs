@@ -206,7 +206,7 @@ namespace SolraBex.Tests
             await PlatformServices.RunOnMainThreadAsync(() =>
             {
                 int index = s.ViewModel.PELTAVIAObjetItems.IndexOf(cover) + s.ViewModel.PELTAVIAObjetItems.Count;
-                s.ViewModel.SysTimerElpased(index * SelmeRaMainPageViewModel.ScrollTickInterval);
+                s.ViewModel.SysTimerElapsed(index * SelmeRaMainPageViewModel.ScrollTickInterval);
                 return Task.CompletedTask;
             });
 
@@ -229,8 +229,8 @@ namespace SolraBex.Tests
             });
             try
             {
-                viewModel.SysTimerElpased(0);
-                viewModel.SysTimerElpased(SelmeRaMainPageViewModel.ScrollTickInterval);
+                viewModel.SysTimerElapsed(0);
+                viewModel.SysTimerElapsed(SelmeRaMainPageViewModel.ScrollTickInterval);
             }
             finally
             {

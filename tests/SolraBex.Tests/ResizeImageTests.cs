@@ -6,7 +6,7 @@ namespace SolraBex.Tests
 {
     /// <summary>
     /// SelviMex.Helpers.ResizeImage. Measuring and converting go through Microsoft.Maui.Graphics'
-    /// PlatformImage, which on plain net10.0 decodes no real size and cannot downsize (GAPS.md §4),
+    /// PlatformImage, which on plain net10.0 decodes no real size and cannot downsize,
     /// so here only loading and the paths for an unreadable file run.
     /// </summary>
     public class ResizeImageTests

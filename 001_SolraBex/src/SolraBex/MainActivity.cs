@@ -95,7 +95,7 @@ namespace SolraBex
                 // until the permission is granted.
                 if (!Settings.CanDrawOverlays(Android.App.Application.Context))
                 {
-                    var intent = new Intent("android.settings.action.MANAGE_OVERLAY_PERMISSION", Android.Net.Uri.Parse("package:" + Android.App.Application.Context.PackageName));
+                    var intent = new Intent(Android.Provider.Settings.ActionManageOverlayPermission, Android.Net.Uri.Parse("package:" + Android.App.Application.Context.PackageName));
                     // The application context is not an activity, so NewTask is needed to start
                     // the settings screen from it.
                     intent.AddFlags(ActivityFlags.NewTask);

@@ -38,14 +38,14 @@ public partial class SelmeRaDictionary : ResourceDictionary
 
         Add("SelviMexCoverTemplate", new DataTemplate(LoadBookCoverTemplate));
         Add("SelviMexCoverHorModeTemplate", new DataTemplate(LoadBookCoverHorModeTemplate));
-        Add("SelviMexCoverHorizontialTemplate", new DataTemplate(LoadBookCoverHorizontialTemplate));
+        Add("SelviMexCoverHorizontialTemplate", new DataTemplate(LoadBookCoverHorizontalTemplate));
         Add("GenericComboBoxTemplate", new DataTemplate(LoadGenericComboBoxTemplate));
     }
 
     /// <summary>
     /// The cover card of the book grid: the cover above its title, abstract, author, date, kind
     /// and counts. A tap sends the item's Command with its CommandParam, a secondary tap its
-    /// MenuCommand with MoreMneuCommandParam, and Loaded runs the item's LoadedCommand.
+    /// MenuCommand with MoreMenuCommandParam, and Loaded runs the item's LoadedCommand.
     /// </summary>
     private object LoadBookCoverTemplate() => CreateBookCover(StackOrientation.Vertical);
 
@@ -57,7 +57,7 @@ public partial class SelmeRaDictionary : ResourceDictionary
     /// <summary>
     /// The row card at a fixed width, for a list that scrolls sideways.
     /// </summary>
-    private object LoadBookCoverHorizontialTemplate()
+    private object LoadBookCoverHorizontalTemplate()
     {
         var card = CreateBookCover(StackOrientation.Horizontal);
         card.WidthRequest = 360;
@@ -149,7 +149,7 @@ public partial class SelmeRaDictionary : ResourceDictionary
         tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, nameof(SelviMexCoverViewModel.CommandParam));
         var menuTap = new TapGestureRecognizer { Buttons = ButtonsMask.Secondary };
         menuTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(SelviMexCoverViewModel.MenuCommand));
-        menuTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, nameof(SelviMexCoverViewModel.MoreMneuCommandParam));
+        menuTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, nameof(SelviMexCoverViewModel.MoreMenuCommandParam));
         card.GestureRecognizers.Add(tap);
         card.GestureRecognizers.Add(menuTap);
 

@@ -9,32 +9,32 @@ namespace SolraBex
     public partial class SelmeRaMainPage : ContentPage
     {
         private int _tickcount;
-        private IDispatcherTimer sysTimerElpased;
+        private IDispatcherTimer sysTimerElapsed;
 
         public SelmeRaMainPage()
         {
             InitializeComponent();
             SizeChanged += SelmeRaMainPage_SizeChanged;
-            sysTimerElpased = Dispatcher.CreateTimer();
-            sysTimerElpased.Interval = TimeSpan.FromSeconds(1);
-            sysTimerElpased.IsRepeating = true;
-            sysTimerElpased.Tick += SysTimerElpased_Tick;
-            sysTimerElpased.Start();
+            sysTimerElapsed = Dispatcher.CreateTimer();
+            sysTimerElapsed.Interval = TimeSpan.FromSeconds(1);
+            sysTimerElapsed.IsRepeating = true;
+            sysTimerElapsed.Tick += SysTimerElapsed_Tick;
+            sysTimerElapsed.Start();
             // Stopped while the page is away and started again when it comes back.
-            Appearing += (s, e) => sysTimerElpased.Start();
-            Disappearing += (s, e) => sysTimerElpased.Stop();
+            Appearing += (s, e) => sysTimerElapsed.Start();
+            Disappearing += (s, e) => sysTimerElapsed.Stop();
         }
 
         /// <summary>
         /// Runs on the page's dispatcher every second while the page is shown.
         /// </summary>
-        private void SysTimerElpased_Tick(object sender, EventArgs e)
+        private void SysTimerElapsed_Tick(object sender, EventArgs e)
         {
             MainThread.InvokeOnMainThreadAsync(() =>
             {
                 if (BindingContext is SelmeRaMainPageViewModel viewModel)
                 {
-                    viewModel.SysTimerElpased(_tickcount);
+                    viewModel.SysTimerElapsed(_tickcount);
                     // Counts only ticks delivered to the view model, so the first call receives 0
                     // and ticks with another binding context are not counted.
                     _tickcount++;

@@ -397,7 +397,7 @@ namespace DravaRen.Helpers
                         // GetService returns null when no IImageResizer is registered. The
                         // resulting exception is caught and the method returns null.
                         var imageResizer = IPlatformApplication.Current.Services.GetService<IImageResizer>();
-                        byte[] resizedImageData = await imageResizer.ResizeImageWindows(imageData, targetWidth, targetHeight);
+                        byte[] resizedImageData = await imageResizer.ResizeImageAsync(imageData, targetWidth, targetHeight);
 
                         if (resizedImageData != null)
                         {
@@ -899,7 +899,7 @@ namespace DravaRen.Helpers
         /// </summary>
         public class ImageResizer : IImageResizer
         {
-            public Task<byte[]> ResizeImageWindows(byte[] imageData, float width, float height) =>
+            public Task<byte[]> ResizeImageAsync(byte[] imageData, float width, float height) =>
                 Task.FromResult(SCUtility.ResizeImage(imageData, (int)width, (int)height, (int)width));
 
             public static byte[] ResizeImage(byte[] imageData, int width, int height)

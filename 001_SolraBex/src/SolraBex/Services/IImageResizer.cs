@@ -5,5 +5,5 @@ public interface IImageResizer
     /// <summary>
     /// Returns the encoded image bytes scaled to fit the given bounds.
     /// </summary>
-    Task<byte[]> ResizeImageWindows(byte[] imageData, float width, float height);
+    Task<byte[]> ResizeImageAsync(byte[] imageData, float width, float height);
 }

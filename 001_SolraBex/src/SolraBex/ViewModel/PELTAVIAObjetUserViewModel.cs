@@ -30,7 +30,7 @@ namespace SolraBex.ViewModel
             };
 
 
-            this.MoreMneuCommandParam = new CommandParamData()
+            this.MoreMenuCommandParam = new CommandParamData()
             {
                 Guid = entity.RowKey,
                 CommandParam = "MoreMenuSelect"
@@ -56,7 +56,7 @@ namespace SolraBex.ViewModel
         public System.Windows.Input.ICommand Command { get; set; }
         public CommandParamData CommandParam { get; set; }
         public CommandParamData LongPressCommandParam { get; set; }
-        public CommandParamData MoreMneuCommandParam { get; set; }
+        public CommandParamData MoreMenuCommandParam { get; set; }
         public bool IsSelected {
             get => this._isselectedItem;
             set

@@ -86,27 +86,27 @@ namespace SolraBex.ViewModel
         public ICommand? Command { get; set; }
         public CommandParamData? CommandParam { get; set; } = null;
         public CommandParamData? LongPressCommandParam { get; set; } = null;
-        public CommandParamData? MoreMneuCommandParam { get; set; } = null;
-        public CommandParamData? PELTAVIAObjetCodeMneuCommandParam { get; set; } = null;
+        public CommandParamData? MoreMenuCommandParam { get; set; } = null;
+        public CommandParamData? PELTAVIAObjetCodeMenuCommandParam { get; set; } = null;
 
         public string TagData { get; set; }
         public string Option { get; set; }
         public PELTAVIAObjetViewModel()
         {
         }
-        public PELTAVIAObjetViewModel(PELTAVIAObjetDataEntity entity, bool hasmormenu = true)
+        public PELTAVIAObjetViewModel(PELTAVIAObjetDataEntity entity, bool hasMoreMenu = true)
         {
             Entity = entity;
             // Every command parameter carries the same RowKey, and the receiver tells them apart
             // by the CommandParam string.
             CommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "Select" };
             LongPressCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "LongPressSelect" };
-            // Without a more menu, MoreMneuCommandParam stays null.
-            if (hasmormenu)
+            // Without a more menu, MoreMenuCommandParam stays null.
+            if (hasMoreMenu)
             {
-                MoreMneuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
+                MoreMenuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
             }
-            PELTAVIAObjetCodeMneuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "PELTAVIAObjetCodeSelect" };
+            PELTAVIAObjetCodeMenuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "PELTAVIAObjetCodeSelect" };
 
             // The constructor does not wait for loading. Content is filled in later on the main
             // thread, and the bound properties update as each value arrives. Exceptions from the
@@ -150,33 +150,33 @@ namespace SolraBex.ViewModel
                     break;
             }
            
-            PELTAVIAPlatformUserSignInItemEntity collabusernentity;
+            PELTAVIAPlatformUserSignInItemEntity userEntity;
             // A creator guid takes precedence. Without one, the entity's PartitionKey is treated
             // as the owning user's RowKey.
             if (!string.IsNullOrEmpty(entity.CreatorGuid))
             {
                 // Only these columns are fetched, so other properties of the returned user entity
                 // stay at their defaults.
-                string[] partitionkeys = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
-                collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>((e) => e.RowKey == entity.CreatorGuid, partitionkeys);
+                string[] columns = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
+                userEntity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>((e) => e.RowKey == entity.CreatorGuid, columns);
                 // If no user matches, the owner fields keep their previous values, which matters
                 // when Update reloads.
-                if (collabusernentity != null)
+                if (userEntity != null)
                 {
 
-                    this.ObjetOwnerTImage = await SCUtility.Instance.GetUserTImageSourceByGuidAsync(collabusernentity?.RowKey);
-                    this.ObjetOwner = collabusernentity?.UserName;
+                    this.ObjetOwnerTImage = await SCUtility.Instance.GetUserTImageSourceByGuidAsync(userEntity?.RowKey);
+                    this.ObjetOwner = userEntity?.UserName;
                     this.ObjetOwnerKind = "Commerical Collection";
                 }
             }
             else
             {
-                string[] partitionkeys = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
-                collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>((e) => e.RowKey == entity.PartitionKey, partitionkeys);
-                if (collabusernentity != null)
+                string[] columns = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
+                userEntity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>((e) => e.RowKey == entity.PartitionKey, columns);
+                if (userEntity != null)
                 {
-                    this.ObjetOwnerTImage = await SCUtility.Instance.GetUserTImageSourceByGuidAsync(collabusernentity?.RowKey);
-                    this.ObjetOwner = collabusernentity?.UserName;
+                    this.ObjetOwnerTImage = await SCUtility.Instance.GetUserTImageSourceByGuidAsync(userEntity?.RowKey);
+                    this.ObjetOwner = userEntity?.UserName;
                     this.ObjetOwnerKind = "My Objet Collection";
                 }
 

@@ -126,7 +126,7 @@ namespace SolraBex.ViewModel
         /// Every ScrollTickInterval ticks, asks the grid to scroll to the next cover, wrapping
         /// after the last.
         /// </summary>
-        public void SysTimerElpased(int tick)
+        public void SysTimerElapsed(int tick)
         {
             if (tick % ScrollTickInterval != 0 || PELTAVIAObjetItems.Count == 0)
                 return;

@@ -86,7 +86,7 @@ namespace SolraBex.ViewModel
            
             CommandParam = new CommandParamData { Guid = guid, CommandParam= "Select" };
             LongPressCommandParam = new CommandParamData { Guid = guid, CommandParam = "LongPressSelect" };
-            MoreMneuCommandParam = new CommandParamData { Guid = guid, CommandParam = "MoreMenuSelect" };
+            MoreMenuCommandParam = new CommandParamData { Guid = guid, CommandParam = "MoreMenuSelect" };
         }
         
         public SelviMexCoverViewModel(VelleRio.CloudService.Azure.TableDataEntity.SelviMexDataEntity  entity)
@@ -95,7 +95,7 @@ namespace SolraBex.ViewModel
             Guid = entity.RowKey;
             CommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "Select" };
             LongPressCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "LongPressSelect" };
-            MoreMneuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
+            MoreMenuCommandParam = new CommandParamData { Guid = entity.RowKey, CommandParam = "MoreMenuSelect" };
 
 
             // Any other mode leaves BookMode empty and the label blank.
@@ -153,9 +153,7 @@ namespace SolraBex.ViewModel
                 // codes are not copied from Entity either.
                 if (CoverImage == null)
                 {
-                    var imgsource = await DravaRen.Helpers.SCUtility.Instance.GetImageFileAsync(VelleRio.CloudService.Azure.CloudServices.PELTAVIAObjetServiceManager.SelviMexDataContainer, entity.CoverImage, "coverimage");
-                 
-                    CoverImage = imgsource;
+                    CoverImage = await DravaRen.Helpers.SCUtility.Instance.GetImageFileAsync(VelleRio.CloudService.Azure.CloudServices.PELTAVIAObjetServiceManager.SelviMexDataContainer, entity.CoverImage, "coverimage");
 
                     TitleText = entity.TitleText;
                     AbstractText = entity.AbstractText;
@@ -173,15 +171,14 @@ namespace SolraBex.ViewModel
                     string[] cp = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
                     // The book's PartitionKey is matched against both the user's RowKey and
                     // UserID, so either form of user id finds the author.
-                    var collabusernentity = await VelleRio.CloudService.Azure.CloudServices.PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<VelleRio.CloudService.Azure.TableDataEntity.PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == entity.PartitionKey || e.UserID == entity.PartitionKey, cp);
+                    var userEntity = await VelleRio.CloudService.Azure.CloudServices.PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<VelleRio.CloudService.Azure.TableDataEntity.PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == entity.PartitionKey || e.UserID == entity.PartitionKey, cp);
               
                     // With no matching user, the picture and name stay empty.
-                    if (collabusernentity != null)
+                    if (userEntity != null)
                     {
-                        var imgsource = await DravaRen.Helpers.SCUtility.Instance.GetUserTImageSourceByGuidAsync(collabusernentity?.RowKey);
-                        UserTImage = imgsource;
+                        UserTImage = await DravaRen.Helpers.SCUtility.Instance.GetUserTImageSourceByGuidAsync(userEntity?.RowKey);
 
-                        User = collabusernentity?.UserName;
+                        User = userEntity?.UserName;
                     }
                 }
 
@@ -250,7 +247,7 @@ namespace SolraBex.ViewModel
 
         public CommandParamData LongPressCommandParam { get; set; }
 
-        public CommandParamData MoreMneuCommandParam {  get; set; }
+        public CommandParamData MoreMenuCommandParam {  get; set; }
 
         bool _isselectedItem;
         public bool IsSelected

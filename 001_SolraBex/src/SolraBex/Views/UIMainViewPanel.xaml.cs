@@ -10,10 +10,10 @@ public partial class UIMainViewPanel : ContentView
 	{
 		InitializeComponent();
 		// The page's timer sends the next cover to show; the grid scrolls to it.
-		WeakReferenceMessenger.Default.Register<ViewActionMessage>(this, (r, m) => ((UIMainViewPanel)r).ProcessTextWebviewOpenCloseCommand(m.Value));
+		WeakReferenceMessenger.Default.Register<ViewActionMessage>(this, (r, m) => ((UIMainViewPanel)r).ScrollToCover(m.Value));
 	}
 
-	private async void ProcessTextWebviewOpenCloseCommand(CommandParamData msg)
+	private async void ScrollToCover(CommandParamData msg)
 	{
 		if (this.BindingContext is SelmeRaMainPageViewModel model && !string.IsNullOrEmpty(msg.CommandParamOption))
 		{
@@ -29,7 +29,7 @@ public partial class UIMainViewPanel : ContentView
 					await Task.Delay(100);
 					await Task.Yield();
 
-					this.collectionView.ScrollTo(item, null, ScrollToPosition.Start, animate: msg.CommandSubParam == "Animated" ? true : false);
+					this.collectionView.ScrollTo(item, null, ScrollToPosition.Start, animate: msg.CommandSubParam == "Animated");
 
 					await Task.Delay(100);
 					await Task.Yield();

@@ -14,7 +14,7 @@ namespace SolraBex.Platforms.Android
         {
             // The filter only lists boot completed, but the action is checked again because any
             // sender can reach an exported receiver.
-            if (intent?.Action != null && intent.Action.Equals("android.intent.action.BOOT_COMPLETED"))
+            if (intent?.Action != null && intent.Action.Equals(Intent.ActionBootCompleted))
             {
                 try
                 {

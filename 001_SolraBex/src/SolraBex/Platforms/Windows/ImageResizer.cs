@@ -11,7 +11,7 @@ public class ImageResizer : Services.IImageResizer
     /// The longer side is scaled to width and the shorter side keeps the aspect ratio. For example,
     /// 4000x3000 with width 1000 gives 1000x750.
     /// </summary>
-    public async Task<byte[]> ResizeImageWindows(byte[] imageData, float width, float height)
+    public async Task<byte[]> ResizeImageAsync(byte[] imageData, float width, float height)
     {
         using MemoryStream imageStream = new MemoryStream(imageData);
         IRandomAccessStream randomAccessStream = imageStream.AsRandomAccessStream();

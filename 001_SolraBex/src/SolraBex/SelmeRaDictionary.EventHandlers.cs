@@ -46,18 +46,18 @@ namespace SolraBex
                 {
                     if (e.Value is IReadOnlyList<Object> items && items != null)
                     {
-                        List<GenericComboBoxViewModel> items1 = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
+                        List<GenericComboBoxViewModel> selectedItems = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
 
-                        var title = items1.Select(x => x.Title);
+                        var title = selectedItems.Select(x => x.Title);
                         // Titles, slugs and descriptions are joined in the same item order, so the
                         // Nth part of each string belongs to the same feed. Three feeds give "A|
                         // B| C"; one feed gives just "A" with no separator.
                         viewModel.PPNewsFeedsPlayListCombo = string.Join("| ", title);
 
-                        var slugs = items1.Select(x => x.Slug);
+                        var slugs = selectedItems.Select(x => x.Slug);
                         viewModel.PPNewsFeedsPlayListComboSlug = string.Join("| ", slugs);
 
-                        var desc = items1.Select(x => x.Description);
+                        var desc = selectedItems.Select(x => x.Description);
                         viewModel.PPNewsFeedsPlayListComboDescription = string.Join("| ", desc);
                     }
                     else
@@ -93,18 +93,18 @@ namespace SolraBex
                     {
                         // Items that are not GenericComboBoxViewModel become null here, and
                         // reading Title, Slug or Description on them throws.
-                        List<GenericComboBoxViewModel> items1 = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
+                        List<GenericComboBoxViewModel> selectedItems = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
 
-                        var title = items1.Select(x => x.Title).ToList().LastOrDefault();
+                        var title = selectedItems.Select(x => x.Title).ToList().LastOrDefault();
                         viewModel.PRLivestreamCombo = title;
 
-                        var slugs = items1.Select(x => x.Slug).ToList().LastOrDefault();
-                        viewModel.PRLivestreamComboSlug = slugs;
+                        var slug = selectedItems.Select(x => x.Slug).ToList().LastOrDefault();
+                        viewModel.PRLivestreamComboSlug = slug;
 
-                        var desc = items1.Select(x => x.Description).ToList().LastOrDefault();
+                        var desc = selectedItems.Select(x => x.Description).ToList().LastOrDefault();
                         viewModel.PRLivestreamComboDescription = desc;
 
-                        var finalSelection = items1.LastOrDefault();
+                        var finalSelection = selectedItems.LastOrDefault();
                         // The last item in the list gets the check mark, and the title, slug and
                         // description above come from it too; a cleared selection (an empty list)
                         // checks none. Its Title must be a key in PRLivestreamComboSelected.
@@ -134,15 +134,15 @@ namespace SolraBex
                 {
                     if (e.Value is IReadOnlyList<Object> items && items != null)
                     {
-                        List<GenericComboBoxViewModel> items1 = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
+                        List<GenericComboBoxViewModel> selectedItems = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
 
-                        var title = items1.Select(x => x.Title);
+                        var title = selectedItems.Select(x => x.Title);
                         viewModel.MPRTemplatesCombo = string.Join("| ", title);
 
-                        var slugs = items1.Select(x => x.Slug);
+                        var slugs = selectedItems.Select(x => x.Slug);
                         viewModel.MPRTemplatesComboSlug = string.Join("| ", slugs);
 
-                        var desc = items1.Select(x => x.Description);
+                        var desc = selectedItems.Select(x => x.Description);
                         viewModel.MPRTemplatesComboDescription = string.Join("| ", desc);
                     }
                     else
@@ -163,15 +163,15 @@ namespace SolraBex
                 {
                     if (e.Value is IReadOnlyList<Object> items && items != null)
                     {
-                        List<GenericComboBoxViewModel> items1 = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
+                        List<GenericComboBoxViewModel> selectedItems = items.ToList().Select(x => x as GenericComboBoxViewModel).ToList();
 
-                        var title = items1.Select(x => x.Title);
+                        var title = selectedItems.Select(x => x.Title);
                         viewModel.RssFeedsCombo = string.Join("| ", title);
 
-                        var slugs = items1.Select(x => x.Slug);
+                        var slugs = selectedItems.Select(x => x.Slug);
                         viewModel.RssFeedsComboSlug = string.Join("| ", slugs);
 
-                        var desc = items1.Select(x => x.Description);
+                        var desc = selectedItems.Select(x => x.Description);
                         viewModel.RssFeedsComboDescription = string.Join("| ", desc);
                     }
                     else
