@@ -9,11 +9,11 @@ namespace DravaRen.Helpers
     public class AddressItem
     {
         public AddressItem() { }
-        public AddressItem(string adrr, string zip)
+        public AddressItem(string address, string zip)
         {
             // Address holds the road address and ZipCode the postal number, as filled from the
             // search results.
-            this.Address = adrr;
+            this.Address = address;
             this.ZipCode = zip;
         }
 
@@ -31,11 +31,11 @@ namespace DravaRen.Helpers
         /// <summary>
         /// 주소조회
         /// </summary>
-        public static async Task<System.Data.DataSet> GetAddress(string keyword, int cp, int cpp)
+        public static async Task<System.Data.DataSet> GetAddress(string keyword, int currentPage, int countPerPage)
         {
 
             // The keyword is escaped, so spaces, '&' or '=' in it stay part of the keyword.
-            var requestUrl = string.Format(AddressSearchBase, cp, cpp, Uri.EscapeDataString(keyword), _confirmKey);
+            var requestUrl = string.Format(AddressSearchBase, currentPage, countPerPage, Uri.EscapeDataString(keyword), _confirmKey);
 
 
             using WebClient cw = new WebClient();

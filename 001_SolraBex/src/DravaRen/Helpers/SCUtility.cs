@@ -20,7 +20,7 @@ namespace DravaRen.Helpers
 {
     public class SCUtility
     {
-        const string commondatcontainer = "commondatacontainer";
+        const string commondatacontainer = "commondatacontainer";
         private Dictionary<string, ImageSource> _userimagecache = new Dictionary<string, ImageSource>();
 
         private SCUtility()
@@ -36,7 +36,7 @@ namespace DravaRen.Helpers
 
         public static SCUtility Instance => instanceHolder.Value;
 
-        private List<string> list = new List<string>();
+        private List<string> _checkingblobnames = new List<string>();
 
         static object obj = new object();
         private Dictionary<string, ImageSource> _imagecache = new Dictionary<string, ImageSource>();
@@ -44,10 +44,10 @@ namespace DravaRen.Helpers
 
         public async Task<string> GetUserMobilePhoneNo(string userid)
         {
-            var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
-            if (collabusernentity != null)
+            var userEntity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
+            if (userEntity != null)
             {
-                return collabusernentity.UserPhoneNumberID;
+                return userEntity.UserPhoneNumberID;
             }
             else
             {
@@ -61,12 +61,12 @@ namespace DravaRen.Helpers
         /// </summary>
         public async Task<string> GetUserTImageUrl(string userid)
         {
-            var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
-            if (collabusernentity != null)
+            var userEntity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
+            if (userEntity != null)
             {
                 var result = await Task.Run(() =>
                 {
-                    return PELTAVIAObjetServiceManager.Instance.GetServiceSasUriForBlob(collabusernentity.UserPhotoThumbnail, PELTAVIAObjetServiceManager.UserPublicContainer);
+                    return PELTAVIAObjetServiceManager.Instance.GetServiceSasUriForBlob(userEntity.UserPhotoThumbnail, PELTAVIAObjetServiceManager.UserPublicContainer);
                 });
                 return result?.AbsoluteUri;
             }
@@ -87,8 +87,7 @@ namespace DravaRen.Helpers
             {
                 if (string.IsNullOrEmpty(guid))
                 {
-                    ImageSource datefiles = ImageSource.FromFile(("deleteuser_b_96.png"));
-                    return datefiles;
+                    return ImageSource.FromFile("deleteuser_b_96.png");
                 }
                 if (_userimagecache.ContainsKey(guid))
                 {
@@ -96,23 +95,23 @@ namespace DravaRen.Helpers
                 }
 
                 // Only these columns are requested from the user table.
-                string[] strarr = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
-                var entity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid, strarr);
+                string[] columns = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
+                var entity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid, columns);
                 if (entity != null)
                 {
-                    var image_source3 = string.IsNullOrEmpty(entity.UserPhotoThumbnail) ? ImageSource.FromFile(("user_b_128.png")) :
+                    var imageSource = string.IsNullOrEmpty(entity.UserPhotoThumbnail) ? ImageSource.FromFile("user_b_128.png") :
                         await SCUtility.Instance.GetImageFileAsync(PELTAVIAObjetServiceManager.UserPublicContainer, entity.UserPhotoThumbnail, "thumbnail", false);
                     // Checked again after the awaits, since another call for the same guid may
                     // have added it meanwhile and Dictionary.Add throws on a duplicate key.
                     if (!_userimagecache.ContainsKey(guid))
                     {
-                        _userimagecache.Add(guid, image_source3);
+                        _userimagecache.Add(guid, imageSource);
                     }
-                    return image_source3;
+                    return imageSource;
                 }
                 else
                 {
-                    return ImageSource.FromFile(("user_b_128.png"));
+                    return ImageSource.FromFile("user_b_128.png");
                 }
             }
             catch (Exception ex)
@@ -141,17 +140,17 @@ namespace DravaRen.Helpers
             }
             else
             {
-                string[] strarr = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
-                var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserID == userid, strarr);
-                if (collabusernentity != null)
+                string[] columns = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
+                var userEntity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserID == userid, columns);
+                if (userEntity != null)
                 {
                     var item1 = new DataItem { Guid = Guid.NewGuid().ToString().ToUpper(), Name = "UserDataItem", Properties = new Properties(), Items = new List<DataItem>() };
-                    item1.Properties.Set("UserID", collabusernentity.UserID);
-                    item1.Properties.Set("UserName", collabusernentity.UserName);
-                    item1.Properties.Set("UserGuid", collabusernentity.RowKey);
-                    item1.Properties.Set<string>("UserTImage", collabusernentity.UserPhotoThumbnail);
+                    item1.Properties.Set("UserID", userEntity.UserID);
+                    item1.Properties.Set("UserName", userEntity.UserName);
+                    item1.Properties.Set("UserGuid", userEntity.RowKey);
+                    item1.Properties.Set<string>("UserTImage", userEntity.UserPhotoThumbnail);
                     userdata.Items.Add(item1);
-                    return collabusernentity.UserName;
+                    return userEntity.UserName;
                 }
             }
             return null;
@@ -176,18 +175,18 @@ namespace DravaRen.Helpers
             }
             else
             {
-                string[] strarr = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
-                var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid, strarr);
-                if (collabusernentity != null)
+                string[] columns = { "RowKey", "PartitionKey", "UserName", "UserPhotoThumbnail", "UserID" };
+                var userEntity = await PELTAVIAObjetServiceManager.Instance.GetTableDataItemAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid, columns);
+                if (userEntity != null)
                 {
                     var item1 = new DataItem { Guid = Guid.NewGuid().ToString().ToUpper(), Name = "UserDataItem", Properties = new Properties(), Items = new List<DataItem>() };
-                    item1.Properties.Set("UserID", collabusernentity.UserID);
-                    item1.Properties.Set("UserName", collabusernentity.UserName);
-                    item1.Properties.Set("UserGuid", collabusernentity.RowKey);
-                    item1.Properties.Set<string>("UserTImage", collabusernentity.UserPhotoThumbnail);
+                    item1.Properties.Set("UserID", userEntity.UserID);
+                    item1.Properties.Set("UserName", userEntity.UserName);
+                    item1.Properties.Set("UserGuid", userEntity.RowKey);
+                    item1.Properties.Set<string>("UserTImage", userEntity.UserPhotoThumbnail);
                     userdata.Items.Add(item1);
                     LocalStorageController.Instance.SaveFileContainerDataItem();
-                    return collabusernentity.UserName;
+                    return userEntity.UserName;
                 }
             }
             return null;
@@ -212,15 +211,15 @@ namespace DravaRen.Helpers
             }
             else
             {
-                var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
-                if (collabusernentity != null)
+                var userEntity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
+                if (userEntity != null)
                 {
                     var item1 = new DataItem { Guid = Guid.NewGuid().ToString().ToUpper(), Name = "UserDataItem", Properties = new Properties(), Items = new List<DataItem>() };
-                    item1.Properties.Set("UserID", collabusernentity.UserID);
-                    item1.Properties.Set("UserName", collabusernentity.UserName);
-                    item1.Properties.Set("UserGuid", collabusernentity.RowKey);
-                    item1.Properties.Set<string>("UserTImage", collabusernentity.UserPhotoThumbnail);
-                    return collabusernentity.RowKey;
+                    item1.Properties.Set("UserID", userEntity.UserID);
+                    item1.Properties.Set("UserName", userEntity.UserName);
+                    item1.Properties.Set("UserGuid", userEntity.RowKey);
+                    item1.Properties.Set<string>("UserTImage", userEntity.UserPhotoThumbnail);
+                    return userEntity.RowKey;
                 }
             }
             return null;
@@ -246,15 +245,15 @@ namespace DravaRen.Helpers
             }
             else
             {
-                var collabusernentity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
-                if (collabusernentity != null)
+                var userEntity = await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(PELTAVIAObjetServiceManager.UserDataQueryKind.UserID, userid);
+                if (userEntity != null)
                 {
                     var item1 = new DataItem { Guid = Guid.NewGuid().ToString().ToUpper(), Name = "UserDataItem", Properties = new Properties(), Items = new List<DataItem>() };
-                    item1.Properties.Set("UserID", collabusernentity.UserID);
-                    item1.Properties.Set("UserName", collabusernentity.UserName);
-                    item1.Properties.Set("UserGuid", collabusernentity.RowKey);
-                    item1.Properties.Set<string>("UserTImage", collabusernentity.UserPhotoThumbnail);
-                    return collabusernentity.UserPhotoThumbnail;
+                    item1.Properties.Set("UserID", userEntity.UserID);
+                    item1.Properties.Set("UserName", userEntity.UserName);
+                    item1.Properties.Set("UserGuid", userEntity.RowKey);
+                    item1.Properties.Set<string>("UserTImage", userEntity.UserPhotoThumbnail);
+                    return userEntity.UserPhotoThumbnail;
                 }
             }
             return null;
@@ -267,16 +266,15 @@ namespace DravaRen.Helpers
         /// </summary>
         public async Task<ImageSource> GetUserTImageSourceByTImage(string timage)
         {
-            ImageSource image_source = string.IsNullOrEmpty(timage) ? ImageSource.FromFile(("user_48.png")) :
+            return string.IsNullOrEmpty(timage) ? ImageSource.FromFile("user_48.png") :
                         await SCUtility.Instance.GetImageFileAsync(PELTAVIAObjetServiceManager.UserPublicContainer, timage, "thumbnail", false);
-            return image_source;
         }
         /// <summary>
         /// Returns the MD5 as 32 lowercase hex digits without dashes. The "contentmd5" comparison
         /// in the download methods is ordinal, so the metadata value must use this exact format to
         /// count as a match.
         /// </summary>
-        public string checkMD5(string filename)
+        public string ComputeMD5(string filename)
         {
             using (var md5 = System.Security.Cryptography.MD5.Create())
             {
@@ -292,7 +290,7 @@ namespace DravaRen.Helpers
         /// the candidate that needs no default arguments. Output is "t_" + file name in the cache
         /// folder and is reused if present. Returns null when the image cannot be decoded.
         /// </summary>
-        private string ResizeAsTumbnail(string file, float longsise)
+        private string ResizeAsThumbnail(string file, float longside)
         {
             string newfile = Path.Combine(FileSystem.CacheDirectory, "t_" + Path.GetFileName(file));
             if (!File.Exists(newfile))
@@ -302,8 +300,8 @@ namespace DravaRen.Helpers
                     var image = PlatformImage.FromStream(temp);
                     if (image != null)
                     {
-                        Trace.WriteLine($"ResizeAsTumbnail {newfile} = {image.Width} {image.Height}");
-                        var newimg = image.Downsize(longsise, true);
+                        Trace.WriteLine($"ResizeAsThumbnail {newfile} = {image.Width} {image.Height}");
+                        var newimg = image.Downsize(longside, true);
                         using (var fileStream = File.OpenWrite(newfile))
                         {
                             newimg.Save(fileStream);
@@ -320,12 +318,12 @@ namespace DravaRen.Helpers
         }
 
         /// <summary>
-        /// When longsise is above zero it replaces width and height and keeps the aspect ratio on
+        /// When longside is above zero it replaces width and height and keeps the aspect ratio on
         /// the longer side. For example, 1920x1080 with 500 gives 500x281 (281.25 truncated).
         /// Square images use the height branch. Any failure, including undecodable data, is traced
         /// and returns null.
         /// </summary>
-        public static byte[] ResizeImage(byte[] imageData, int width, int height, int longsise = 0, SKEncodedImageFormat format = SKEncodedImageFormat.Png)
+        public static byte[] ResizeImage(byte[] imageData, int width, int height, int longside = 0, SKEncodedImageFormat format = SKEncodedImageFormat.Png)
         {
             try
             {
@@ -333,17 +331,17 @@ namespace DravaRen.Helpers
                 using (var originalBitmap = SKBitmap.Decode(imageStream))
                 {
                     // Calculate new dimensions maintaining aspect ratio
-                    if (longsise > 0)
+                    if (longside > 0)
                     {
                         if (originalBitmap.Width > originalBitmap.Height)
                         {
-                            width = longsise;
-                            height = (int)(longsise * ((float)originalBitmap.Height / originalBitmap.Width));
+                            width = longside;
+                            height = (int)(longside * ((float)originalBitmap.Height / originalBitmap.Width));
                         }
                         else
                         {
-                            height = longsise;
-                            width = (int)(longsise * ((float)originalBitmap.Width / originalBitmap.Height));
+                            height = longside;
+                            width = (int)(longside * ((float)originalBitmap.Width / originalBitmap.Height));
                         }
                     }
                     using (var resizedBitmap = originalBitmap.Resize(new SKImageInfo(width, height), SKSamplingOptions.Default))
@@ -370,7 +368,7 @@ namespace DravaRen.Helpers
         /// extension share one output. An existing output is reused unless the source, downloaded
         /// again, is newer.
         /// </summary>
-        private async Task<string> ResizeAsTumbnail(string file, float longsise, string? sizeoption = null)
+        private async Task<string> ResizeAsThumbnail(string file, float longside, string? sizeoption = null)
         {
             try
             {
@@ -392,8 +390,8 @@ namespace DravaRen.Helpers
                         }
                         byte[] imageData = File.ReadAllBytes(file);
 
-                        int targetWidth = (int)longsise;
-                        int targetHeight = (int)longsise;
+                        int targetWidth = (int)longside;
+                        int targetHeight = (int)longside;
                         // GetService returns null when no IImageResizer is registered. The
                         // resulting exception is caught and the method returns null.
                         var imageResizer = IPlatformApplication.Current.Services.GetService<IImageResizer>();
@@ -406,7 +404,7 @@ namespace DravaRen.Helpers
                     }
                     catch (Exception ex)
                     {
-                        System.Diagnostics.Trace.WriteLine("ResizeAsTumbnail error: " + ex.Message);
+                        System.Diagnostics.Trace.WriteLine("ResizeAsThumbnail error: " + ex.Message);
                         return null;
                     }
                     // No file when the resizer gave no data, e.g. for an undecodable image.
@@ -419,7 +417,7 @@ namespace DravaRen.Helpers
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine("ResizeAsTumbnail outer error: " + ex.Message);
+                System.Diagnostics.Trace.WriteLine("ResizeAsThumbnail outer error: " + ex.Message);
                 return null;
             }
         }
@@ -430,7 +428,7 @@ namespace DravaRen.Helpers
             // the caller passed. A null name keeps the passed container.
             if(blobname?.StartsWith("CO_") == true)
             {
-                return commondatcontainer;
+                return commondatacontainer;
             }
 
             return container;
@@ -444,10 +442,10 @@ namespace DravaRen.Helpers
         {
             if (blobname.StartsWith("Link_", StringComparison.Ordinal))
             {
-                string? stripped = blobname.StartsWith("Link_") ? "Link_" : null;
-                if (stripped != null)
+                string? prefix = blobname.StartsWith("Link_") ? "Link_" : null;
+                if (prefix != null)
                 {
-                    return blobname.Substring(stripped.Length);
+                    return blobname.Substring(prefix.Length);
                 }
                 return blobname;
             }
@@ -494,7 +492,7 @@ namespace DravaRen.Helpers
             return true;
         }
 
-        public async Task<ImageSource> GetImageFileAsync(string conatiner, string blobname, string? sizeoption = null, bool checkbolb = false)
+        public async Task<ImageSource> GetImageFileAsync(string container, string blobname, string? sizeoption = null, bool checkblob = false)
         {
             string newfile = null;
 
@@ -505,7 +503,7 @@ namespace DravaRen.Helpers
                     return ImageSource.FromFile("noimage_200.png");
                 }
                 var ext = Path.GetExtension(blobname).ToLower();
-                // .tiff is accepted here but ResizeAsTumbnail rejects it. A .tiff blob is returned
+                // .tiff is accepted here but ResizeAsThumbnail rejects it. A .tiff blob is returned
                 // as the original only with "org" or no size option; every resizing option turns
                 // it into noimage_200.png.
                 if (ext != ".png" && ext != ".jpeg" && ext != ".jpg" && ext != ".bmp" && ext != ".tiff" && ext != ".gif")
@@ -516,8 +514,8 @@ namespace DravaRen.Helpers
                 // Order matters here: the container is chosen from the name as given, and only
                 // then is "Link_" stripped. "CO_a.png" goes to commondatacontainer, while
                 // "Link_CO_a.png" stays in the passed container and is fetched as "CO_a.png".
-                conatiner = GetBlobContainerUsingName(conatiner, blobname);
-                blobname = GetLinkBlobUsingName(conatiner, blobname);
+                container = GetBlobContainerUsingName(container, blobname);
+                blobname = GetLinkBlobUsingName(container, blobname);
 
                 string dnfile = GetPathInFolder(FileSystem.CacheDirectory, blobname);
                 string dntempfile = GetPathInFolder(Path.Combine(FileSystem.CacheDirectory, @"temp"), blobname);
@@ -537,7 +535,7 @@ namespace DravaRen.Helpers
                             {
                                 Directory.CreateDirectory(Path.Combine(FileSystem.CacheDirectory, @"temp"));
                             }
-                            if (!await MustDownloadBlob(dnfile, conatiner, blobname))
+                            if (!await MustDownloadBlob(dnfile, container, blobname))
                             {
                                 // Long-side targets are thumbnail 64, coverimagesmall 150,
                                 // coverimage 500 and fit 1024. "org", null and unknown options
@@ -547,28 +545,28 @@ namespace DravaRen.Helpers
                                 {
                                     case "thumbnail":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 64, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 64, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "coverimagesmall":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 150, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 150, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "coverimage":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 500, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 500, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "fit":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 1024, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 1024, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
@@ -593,35 +591,35 @@ namespace DravaRen.Helpers
                             // after DownloadFileFromContainerAsync reports success. A failed
                             // download therefore leaves the previous file and its length untouched
                             // for the next MustDownloadBlob check.
-                            if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dntempfile, blobname, conatiner))
+                            if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dntempfile, blobname, container))
                             {
                                 System.IO.File.Move(dntempfile, dnfile, true);
                                 switch (sizeoption)
                                 {
                                     case "thumbnail":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 64, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 64, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "coverimagesmall":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 150, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 150, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "coverimage":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 500, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 500, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
                                         break;
                                     case "fit":
                                         {
-                                            newfile = await ResizeAsTumbnail(dnfile, 1024, sizeoption);
+                                            newfile = await ResizeAsThumbnail(dnfile, 1024, sizeoption);
                                             if (string.IsNullOrEmpty(newfile)) { newfile = "noimage_200.png"; }
                                             dnfile = string.IsNullOrEmpty(newfile) ? dnfile : newfile;
                                         }
@@ -681,12 +679,12 @@ namespace DravaRen.Helpers
 
         /// <summary>
         /// Returns the local path of the blob in the cache folder, downloading it only when
-        /// missing. An existing file is returned as is unless checkbolb is set. With checkbolb, the
+        /// missing. An existing file is returned as is unless checkblob is set. With checkblob, the
         /// file is downloaded again when its MD5 differs from the "contentmd5" metadata, and null
         /// is returned when no metadata is available. Null also results from a name outside the
         /// cache folder or a failed download.
         /// </summary>
-        public async Task<string> GetFileAsync(string conatiner, string blobname, bool checkbolb = false)
+        public async Task<string> GetFileAsync(string container, string blobname, bool checkblob = false)
         {
             string dnfile = GetPathInFolder(FileSystem.CacheDirectory, blobname);
             if (dnfile == null)
@@ -697,9 +695,9 @@ namespace DravaRen.Helpers
             {
                 try
                 {
-                    if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, conatiner))
+                    if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, container))
                     {
-                        list.Remove(blobname);
+                        _checkingblobnames.Remove(blobname);
                         return dnfile;
                     }
                 }
@@ -710,17 +708,17 @@ namespace DravaRen.Helpers
             }
             else
             {
-                // list marks names whose existing file is being checked. A second caller polls up
+                // _checkingblobnames marks names whose existing file is being checked. A second caller polls up
                 // to 10 times at 200 ms, about 2 s in all, and then proceeds even if the name is
                 // still marked.
-                if (list.Contains(blobname))
+                if (_checkingblobnames.Contains(blobname))
                 {
                     Trace.WriteLine("Has to download blobname = " + blobname + " dnfile =" + dnfile);
                     int i = 0;
                     for (i = 0; i < 10; i++)
                     {
                         await Task.Delay(200);
-                        if (!list.Contains(blobname))
+                        if (!_checkingblobnames.Contains(blobname))
                         {
                             break;
                         }
@@ -728,40 +726,40 @@ namespace DravaRen.Helpers
                 }
                 // Each Add is paired with a Remove on every exit below. List.Remove drops a single
                 // occurrence, so overlapping callers each clear only their own mark.
-                list.Add(blobname);
+                _checkingblobnames.Add(blobname);
                 try
                 {
-                    if (checkbolb)
+                    if (checkblob)
                     {
-                        var dict = await PELTAVIAObjetServiceManager.Instance.GetBlobMetadata(blobname, conatiner);
+                        var dict = await PELTAVIAObjetServiceManager.Instance.GetBlobMetadata(blobname, container);
                         if (dict != null)
                         {
-                            string newMD5 = checkMD5(dnfile);
+                            string localMD5 = ComputeMD5(dnfile);
                             // A missing "contentmd5" entry counts as a match and keeps the local
                             // file.
-                            if (dict.ContainsKey("contentmd5") && !String.Equals(dict["contentmd5"], newMD5))
+                            if (dict.ContainsKey("contentmd5") && !String.Equals(dict["contentmd5"], localMD5))
                             {
                                 // Overwrites the cached file in place and returns its path
                                 // whatever the download reports.
-                                await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, conatiner);
-                                list.Remove(blobname);
+                                await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, container);
+                                _checkingblobnames.Remove(blobname);
                                 return dnfile;
                             }
                             else
                             {
-                                list.Remove(blobname);
+                                _checkingblobnames.Remove(blobname);
                                 return dnfile;
                             }
                         }
                         else
                         {
-                            list.Remove(blobname);
+                            _checkingblobnames.Remove(blobname);
                         }
                         return null;
                     }
                     else
                     {
-                        list.Remove(blobname);
+                        _checkingblobnames.Remove(blobname);
                         return dnfile;
                     }
                 }
@@ -770,7 +768,7 @@ namespace DravaRen.Helpers
                     Trace.WriteLine("GetFileAsync = " + ex.Message);
                 }
             }
-            list.Remove(blobname);
+            _checkingblobnames.Remove(blobname);
             return null;
         }
 
@@ -778,7 +776,7 @@ namespace DravaRen.Helpers
         /// Prefetch only: downloads when the file is missing and never refreshes an existing one.
         /// The download result is ignored and exceptions are only traced.
         /// </summary>
-        public async Task DownloadImageFileAsync(string conatiner, string blobname)
+        public async Task DownloadImageFileAsync(string container, string blobname)
         {
             if (string.IsNullOrEmpty(blobname))
             {
@@ -798,7 +796,7 @@ namespace DravaRen.Helpers
             {
                 try
                 {
-                    var success = await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, conatiner);
+                    await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, container);
                 }
                 catch (Exception ex)
                 {
@@ -807,7 +805,7 @@ namespace DravaRen.Helpers
             }
         }
 
-        public async Task<string> GetFileFromAzureAsync(string conatiner, string blobname, bool checkbolb = false)
+        public async Task<string> GetFileFromAzureAsync(string container, string blobname, bool checkblob = false)
         {
             string dnpath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"cachedata");
             string dnfile = GetPathInFolder(FileSystem.CacheDirectory, blobname);
@@ -823,9 +821,9 @@ namespace DravaRen.Helpers
             {
                 try
                 {
-                    if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, conatiner))
+                    if (await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, container))
                     {
-                        list.Remove(blobname);
+                        _checkingblobnames.Remove(blobname);
                         return dnfile;
                     }
                 }
@@ -837,49 +835,49 @@ namespace DravaRen.Helpers
             else
             {
                 // Same protocol as GetFileAsync, but waits up to 50 polls of 100 ms, about 5 s.
-                if (list.Contains(blobname))
+                if (_checkingblobnames.Contains(blobname))
                 {
                     Trace.WriteLine("Has to download blobname = " + blobname + " dnfile =" + dnfile);
                     int i = 0;
                     for (i = 0; i < 50; i++)
                     {
                         await Task.Delay(100);
-                        if (!list.Contains(blobname))
+                        if (!_checkingblobnames.Contains(blobname))
                         {
                             break;
                         }
                     }
                 }
-                list.Add(blobname);
+                _checkingblobnames.Add(blobname);
                 try
                 {
-                    if (checkbolb)
+                    if (checkblob)
                     {
-                        var dict = await PELTAVIAObjetServiceManager.Instance.GetBlobMetadata(blobname, conatiner);
+                        var dict = await PELTAVIAObjetServiceManager.Instance.GetBlobMetadata(blobname, container);
                         if (dict != null)
                         {
-                            string newMD5 = checkMD5(dnfile);
-                            if (dict.ContainsKey("contentmd5") && !String.Equals(dict["contentmd5"], newMD5))
+                            string localMD5 = ComputeMD5(dnfile);
+                            if (dict.ContainsKey("contentmd5") && !String.Equals(dict["contentmd5"], localMD5))
                             {
-                                await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, conatiner);
-                                list.Remove(blobname);
+                                await PELTAVIAObjetServiceManager.Instance.DownloadFileFromContainerAsync(dnfile, blobname, container);
+                                _checkingblobnames.Remove(blobname);
                                 return dnfile;
                             }
                             else
                             {
-                                list.Remove(blobname);
+                                _checkingblobnames.Remove(blobname);
                                 return dnfile;
                             }
                         }
                         else
                         {
-                            list.Remove(blobname);
+                            _checkingblobnames.Remove(blobname);
                         }
                         return null;
                     }
                     else
                     {
-                        list.Remove(blobname);
+                        _checkingblobnames.Remove(blobname);
                         return dnfile;
                     }
                 }
@@ -888,7 +886,7 @@ namespace DravaRen.Helpers
                     Trace.WriteLine("GetImageFileAsync = " + ex.Message);
                 }
             }
-            list.Remove(blobname);
+            _checkingblobnames.Remove(blobname);
             return null;
         }
 

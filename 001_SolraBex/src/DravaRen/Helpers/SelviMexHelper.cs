@@ -1,7 +1,6 @@
 using VelleRio.CloudService.Azure.CloudServices;
 using VelleRio.CloudService.Azure.TableDataEntity;
 using DravaRen.Data;
-using rr = VelleRio.CloudService.Azure.CloudServices;
 using System.Diagnostics;
 using Azure.Storage.Blobs.Models;
 using System.Threading.Tasks;
@@ -56,9 +55,9 @@ namespace DravaRen.Helpers
         /// </summary>
         public static async Task<PELTAVIAPlatformUserSignInItemEntity> GetSelviMexAuthorEntityAsync(DataItem data)
         {
-            string userid = data.Properties.Get("CopyrightData.OwnerUserGuid") as string;
-            if (string.IsNullOrEmpty(userid)) return null;
-            return await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(userid);
+            string ownerguid = data.Properties.Get("CopyrightData.OwnerUserGuid") as string;
+            if (string.IsNullOrEmpty(ownerguid)) return null;
+            return await PELTAVIAObjetServiceManager.Instance.GetPELTAVIAPlatformUserSignInItemEntityAsync(ownerguid);
         }
 
         /// <summary>
@@ -622,13 +621,13 @@ namespace DravaRen.Helpers
         /// <summary>
         /// Cross-container version of the method above, with the same false-on-failure rule.
         /// </summary>
-        public async Task<bool> CopyBlobAsync(string srccontainer, string desccontainer, string src, string target)
+        public async Task<bool> CopyBlobAsync(string srccontainer, string destcontainer, string src, string target)
         {
             try
             {
                 BlobProperties properties = await PELTAVIAObjetServiceManager.Instance.GetBlobProperties(src, srccontainer);
                 if (properties == null) return false;
-                if (!await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(srccontainer, desccontainer, src, target)) return false;
+                if (!await PELTAVIAObjetServiceManager.Instance.CopyBlobAsync(srccontainer, destcontainer, src, target)) return false;
             }
             catch (Exception ex) { return false; }
             return true;
@@ -692,8 +691,6 @@ namespace DravaRen.Helpers
                 // The editing mode is read from each child, not from the book root. Children
                 // without the property keep DataMode "Story".
                 string bookmode = data.Properties.Get("Document.EditingMode") as string;
-                string createts = data.Properties.Get("Data.CreateTimestamp") as string;
-                string updatets = data.Properties.Get("Data.UpdateTimestamp") as string;
                 SelviMexDataItemEntity bookitementity;
                 switch (sec)
                 {
@@ -794,12 +791,9 @@ namespace DravaRen.Helpers
         public async Task SaveOnDBAsync(SelviMexDataEntity selvimexentity, DataItem dataroot)
         {
 
-            PELTAVIAPlatformUserSignInItemEntity usernetity = GlobalParameters.Instance.UserEntity;
             string editingmode = dataroot.Properties.Get("Document.EditingMode") as string;
             // The owner guid read here is recorded as Author on every row, including nested ones.
             string userguid = dataroot.Properties.Get("CopyrightData.OwnerUserGuid") as string;
-            string createts = dataroot.Properties.Get("Data.CreateTimestamp") as string;
-            string updatets = dataroot.Properties.Get("Data.UpdateTimestamp") as string;
 
             // The title row is written only when the root is a TitleSection; the sections below it
             // are saved either way.
@@ -844,8 +838,6 @@ namespace DravaRen.Helpers
             foreach (DataItem data in list)
             {
                 string sec = data.Name;
-                createts = data.Properties.Get("Data.CreateTimestamp") as string;
-                updatets = data.Properties.Get("Data.UpdateTimestamp") as string;
                 switch (sec)
                 {
                     case "BlockSection":
@@ -1171,7 +1163,6 @@ namespace DravaRen.Helpers
             int count = 0;
             foreach (var item in datasrc.Properties.properties)
             {
-                string key = item.Key;
                 switch (item.Key)
                 {
                     case "FunctionItem.FileFileSource":
@@ -1216,7 +1207,6 @@ namespace DravaRen.Helpers
             int count = 0;
             foreach (var item in datasrc.Properties.properties)
             {
-                string key = item.Key;
                 switch (item.Key)
                 {
                     case "FunctionItem.FileFileSource":
@@ -1411,7 +1401,7 @@ namespace DravaRen.Helpers
         /// given, or when the book document cannot be uploaded or its entity saved. Blobs already
         /// copied at that point stay in the container.
         /// </summary>
-        public async Task<SelviMexDataEntity> CopySelviMexAsync(SelviMexDataEntity entity, PELTAVIAPlatformUserSignInItemEntity usernetity, Action<int, int> action = null)
+        public async Task<SelviMexDataEntity> CopySelviMexAsync(SelviMexDataEntity entity, PELTAVIAPlatformUserSignInItemEntity userEntity, Action<int, int> action = null)
         {
             var datasrc = await LoadFromDBAsync(entity);
             Trace.WriteLine("LoadFromDBAsync =  " + datasrc?.Name);
@@ -1493,7 +1483,7 @@ namespace DravaRen.Helpers
             // The source owner is kept as OrgOwnerUserGuid before ownership moves to the copying
             // user.
             newdata.Properties.Set<string>("CopyrightData.OrgOwnerUserGuid", datasrc.Properties.Get("CopyrightData.OwnerUserGuid") as string);
-            newdata.Properties.Set<string>("CopyrightData.OwnerUserGuid", usernetity?.RowKey);
+            newdata.Properties.Set<string>("CopyrightData.OwnerUserGuid", userEntity?.RowKey);
 
             foreach (var item in datasrc.Items)
             {
@@ -1504,9 +1494,9 @@ namespace DravaRen.Helpers
                 }
             }
 
-            if (usernetity != null)
+            if (userEntity != null)
             {
-                SelviMexDataEntity newentity = new SelviMexDataEntity(Guid.NewGuid().ToString().ToUpper(), usernetity.RowKey)
+                SelviMexDataEntity newentity = new SelviMexDataEntity(Guid.NewGuid().ToString().ToUpper(), userEntity.RowKey)
                 {
                     DocumentCreationTimeStamp = DateTimeOffset.UtcNow,
                     MicroDocumentGuid = newdata.Guid,
@@ -1545,7 +1535,7 @@ namespace DravaRen.Helpers
         /// null otherwise. An unknown bookkind still creates a book, but with no cover and no
         /// editing mode.
         /// </summary>
-        public async Task<SelviMexDataEntity> CreateSelviMexAsync(PELTAVIAPlatformUserSignInItemEntity usernetity, string bookkind, string bookoption = null, string title = null, string description = null, List<string> files = null)
+        public async Task<SelviMexDataEntity> CreateSelviMexAsync(PELTAVIAPlatformUserSignInItemEntity userEntity, string bookkind, string bookoption = null, string title = null, string description = null, List<string> files = null)
         {
             SelviMexDataEntity newentity = null;
 
@@ -1565,7 +1555,7 @@ namespace DravaRen.Helpers
 
             data.Properties.Set<string>("Data.CreateTimestamp", DateTimeOffset.UtcNow.ToString("O"));
             data.Properties.Set<string>("Data.UpdateTimestamp", DateTimeOffset.UtcNow.ToString("O"));
-            data.Properties.Set<string>("CopyrightData.OwnerUserGuid", usernetity?.RowKey);
+            data.Properties.Set<string>("CopyrightData.OwnerUserGuid", userEntity?.RowKey);
 
             switch (bookkind)
             {
@@ -1725,9 +1715,9 @@ namespace DravaRen.Helpers
             string contentstring = JsonDataController.GetJSONStringFromData(data);
             if (await PELTAVIAObjetServiceManager.Instance.UploadStringToContainerAsync(contentstring, selvimexguid, PELTAVIAObjetServiceManager.SelviMexDataContainer))
             {
-                if (usernetity != null)
+                if (userEntity != null)
                 {
-                    newentity = new SelviMexDataEntity(data.Guid, usernetity.RowKey)
+                    newentity = new SelviMexDataEntity(data.Guid, userEntity.RowKey)
                     {
                         DocumentCreationTimeStamp = DateTimeOffset.UtcNow,
                         MicroDocumentGuid = selvimexguid,
@@ -1763,7 +1753,7 @@ namespace DravaRen.Helpers
         /// then from a given container and blob, then from the stock image, in that order. Each
         /// preset adds an empty ViewSection for its top-level sections.
         /// </summary>
-        public async Task<SelviMexDataEntity> CreateDefaultSelviMexAsync(PELTAVIAPlatformUserSignInItemEntity usernetity, string bookkind, string title = null, string description = null, string file = null, string container = null, string blob = null)
+        public async Task<SelviMexDataEntity> CreateDefaultSelviMexAsync(PELTAVIAPlatformUserSignInItemEntity userEntity, string bookkind, string title = null, string description = null, string file = null, string container = null, string blob = null)
         {
             SelviMexDataEntity newentity = null;
             DataItem data = new DataItem()
@@ -1776,7 +1766,7 @@ namespace DravaRen.Helpers
             string selvimexguid = $"{data.Guid}.JSON.MDOCX";
             data.Properties.Set<string>("Data.CreateTimestamp", DateTimeOffset.UtcNow.ToString("O"));
             data.Properties.Set<string>("Data.UpdateTimestamp", DateTimeOffset.UtcNow.ToString("O"));
-            data.Properties.Set<string>("CopyrightData.OwnerUserGuid", usernetity?.RowKey);
+            data.Properties.Set<string>("CopyrightData.OwnerUserGuid", userEntity?.RowKey);
 
             switch (bookkind)
             {
@@ -1784,7 +1774,7 @@ namespace DravaRen.Helpers
                     {
                         // The stock cover is only referenced by name here, never copied into the
                         // book container.
-                        data.Properties.Set<string>("Title.CoverImage", $"CO_selvimexhp.jpg");
+                        data.Properties.Set<string>("Title.CoverImage", "CO_selvimexhp.jpg");
                         data.Properties.Set<string>("Document.EditingMode", "Story");
                         data.Properties.Set<string>("Comment.HasComment", "False");
                         data.Properties.Set<string>("Title.Text", "나의 홈피용 엑시북");
@@ -1817,7 +1807,7 @@ namespace DravaRen.Helpers
                             Items = new List<DataItem>()
                         };
                         // The profile collection is added empty; its items are filled in later.
-                        profiledata.Properties.Set<string>("Collection.CoverImage", $"CO_selvimexhp_profile.jpg");
+                        profiledata.Properties.Set<string>("Collection.CoverImage", "CO_selvimexhp_profile.jpg");
                         profiledata.Properties.Set<string>("Collection.Text", "나의 프로필");
                         profiledata.Properties.Set<string>("Abstract.Text", "나의 프로필 소개 컬렉션입니다.");
                         viewdata.Items.Add(profiledata);
@@ -1825,7 +1815,7 @@ namespace DravaRen.Helpers
                     break;
                 case "MyStoryBook":
                     {
-                        data.Properties.Set<string>("Title.CoverImage", $"CO_selvimexstory.jpg");
+                        data.Properties.Set<string>("Title.CoverImage", "CO_selvimexstory.jpg");
                         data.Properties.Set<string>("Document.EditingMode", "Story");
                         data.Properties.Set<string>("Comment.HasComment", "False");
                         data.Properties.Set<string>("Title.Text", "나의 스토리 엑시북");
@@ -1842,7 +1832,7 @@ namespace DravaRen.Helpers
                     break;
                 case "MyMemoBook":
                     {
-                        data.Properties.Set<string>("Title.CoverImage", $"CO_selvimexmemo.jpg");
+                        data.Properties.Set<string>("Title.CoverImage", "CO_selvimexmemo.jpg");
                         data.Properties.Set<string>("Document.EditingMode", "TimeLine");
                         data.Properties.Set<string>("Comment.HasComment", "False");
                         data.Properties.Set<string>("Title.Text", "나의 메모용 엑시북");
@@ -1977,9 +1967,9 @@ namespace DravaRen.Helpers
             Trace.WriteLine("contentstring =" + contentstring);
             if (await PELTAVIAObjetServiceManager.Instance.UploadStringToContainerAsync(contentstring, selvimexguid, PELTAVIAObjetServiceManager.SelviMexDataContainer))
             {
-                if (usernetity != null)
+                if (userEntity != null)
                 {
-                    newentity = new SelviMexDataEntity(data.Guid, usernetity.RowKey)
+                    newentity = new SelviMexDataEntity(data.Guid, userEntity.RowKey)
                     {
                         BookMode = bookkind,
                         DocumentCreationTimeStamp = DateTimeOffset.UtcNow,

@@ -68,7 +68,7 @@ namespace SelviMex.Helpers
         }
 
 
-        public static async Task Convert(System.IO.Stream input, string outputPath, int longsise)
+        public static async Task Convert(System.IO.Stream input, string outputPath, int longside)
         {
             try
             {
@@ -78,9 +78,9 @@ namespace SelviMex.Helpers
                     var inputImage = Microsoft.Maui.Graphics.Platform.PlatformImage.FromStream(input);
                     if (inputImage != null)
                     {
-                        // Downsize keeps the aspect ratio so the longer side becomes longsise,
+                        // Downsize keeps the aspect ratio so the longer side becomes longside,
                         // e.g. 4000x3000 with 1000 gives 1000x750.
-                        inputImage.Downsize(longsise, true).Save(stream);
+                        inputImage.Downsize(longside, true).Save(stream);
 
                     }
                 }

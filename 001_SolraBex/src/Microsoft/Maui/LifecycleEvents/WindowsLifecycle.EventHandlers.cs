@@ -22,7 +22,7 @@ static class WindowsLifecycleExtensions
     }
 
     /// <summary>
-    /// An raise event for <see cref="Microsoft.Windows.AppLifecycle.AppInstance.Activated"/>.
+    /// Raises the event for <see cref="Microsoft.Windows.AppLifecycle.AppInstance.Activated"/>.
     /// </summary>
     public static void OnAppInstanceActivated(this ILifecycleEventService lifecycle, object sender, Microsoft.Windows.AppLifecycle.AppActivationArguments e) =>
         lifecycle.InvokeEvents<OnAppInstanceActivated>(nameof(OnAppInstanceActivated), del => del(sender, e));
