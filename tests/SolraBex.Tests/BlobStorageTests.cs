@@ -89,8 +89,8 @@ namespace SolraBex.Tests
             string name = NewBlob();
             Assert.True(await Manager.UploadStringToContainerAsync("12345", name, Container, null, Meta));
 
-            Assert.True(await Manager.IsBolbExistsAsync(name, Container));
-            Assert.True(Manager.IsFileOnBolb(name, Container));
+            Assert.True(await Manager.IsBlobExistsAsync(name, Container));
+            Assert.True(Manager.IsFileOnBlob(name, Container));
             Assert.Equal(5, await Manager.GetBlobFileSize(name, Container));
             Assert.Equal(5, await Manager.GetBlobFileSizeAsync(name, Container));
             Assert.Equal(5, Manager.GetBlobFileSizeNoAsync(name, Container));
@@ -114,7 +114,7 @@ namespace SolraBex.Tests
 
             Assert.True(await Manager.MoveBlob(src, Container, other));
             Assert.Equal("copied", await Manager.DownloadToStringFromContainerAsync(src, other, null));
-            Assert.False(await Manager.IsBolbExistsAsync(src, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(src, Container));
         }
 
         [Fact]
@@ -128,8 +128,8 @@ namespace SolraBex.Tests
             Assert.True(await Manager.RemoveFileAtContainer(a, Container));
             Assert.True(Manager.RemoveFileAtContainerNoAsync(b, Container));
 
-            Assert.False(await Manager.IsBolbExistsAsync(a, Container));
-            Assert.False(await Manager.IsBolbExistsAsync(b, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(a, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(b, Container));
         }
 
         [Fact]
@@ -137,9 +137,9 @@ namespace SolraBex.Tests
         {
             await Storage.ReadyAsync();
             string c1 = "t" + Guid.NewGuid().ToString("N"), c2 = "t" + Guid.NewGuid().ToString("N");
-            Manager.CreateBolbContainerIfNotExist(c1);
-            await Manager.CreateBolbContainerIfNotExistAsync(c2);
-            await Manager.CreateBolbContainerIfNotExistAsync(c2);
+            Manager.CreateBlobContainerIfNotExist(c1);
+            await Manager.CreateBlobContainerIfNotExistAsync(c2);
+            await Manager.CreateBlobContainerIfNotExistAsync(c2);
             Assert.Empty(Manager.GetContainerFileList(c1));
 
             foreach (string c in new[] { c1, c2 })
@@ -185,8 +185,8 @@ namespace SolraBex.Tests
             Assert.False(Manager.DownloadToMemoryStreamFileFromContainer(file, name, Container, null));
             Assert.False(File.Exists(file));
 
-            Assert.False(await Manager.IsBolbExistsAsync(name, Container));
-            Assert.False(Manager.IsFileOnBolb(name, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(name, Container));
+            Assert.False(Manager.IsFileOnBlob(name, Container));
             Assert.Equal(0, await Manager.GetBlobFileSizeAsync(name, Container));
             Assert.Null(await Manager.GetBlobProperties(name, Container));
             Assert.Null(await Manager.GetBlobMetadata(name, Container));

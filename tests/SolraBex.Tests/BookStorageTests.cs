@@ -55,7 +55,7 @@ namespace SolraBex.Tests
             Assert.True(await Manager.SaveSelviMexUserDataEntityAsync(link));
 
             Assert.Equal(book, Assert.Single(await Manager.GetSelviMexUserDataEntityByUserGuidAsync(user)).RowKey);
-            Assert.Equal(user, Assert.Single(await Manager.GetSelviMexUserDataEntityBySelviMexrGuidAsync(book)).PartitionKey);
+            Assert.Equal(user, Assert.Single(await Manager.GetSelviMexUserDataEntityBySelviMexGuidAsync(book)).PartitionKey);
             Assert.NotNull(await Manager.GetSelviMexUserDataEntityAsync(user, book));
 
             Assert.True(await Manager.DeleteSelviMexUserDataEntityAsync(link));
@@ -108,9 +108,9 @@ namespace SolraBex.Tests
             Assert.Null(await Manager.GetSelviMexDataEntityByGuidAsync(book));
             Assert.Empty(await Manager.GetSelviMexDataItemEntityAsync(book));
             Assert.Empty(await Manager.GetSelviMexDataItemEntityAsync(item));
-            Assert.False(await Manager.IsBolbExistsAsync(cover, Container));
-            Assert.False(await Manager.IsBolbExistsAsync(audio, Container));
-            Assert.True(await Manager.IsBolbExistsAsync(keep, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(cover, Container));
+            Assert.False(await Manager.IsBlobExistsAsync(audio, Container));
+            Assert.True(await Manager.IsBlobExistsAsync(keep, Container));
         }
     }
 }

@@ -17,11 +17,11 @@ namespace SolraBex.Tests
 
             Assert.Equal(guid, (await Manager.GetPELTAVIACuratorDataEntityByCuratorUIDAsync("Android", curator.CuratorDeviceUID))?.RowKey);
             Assert.Null(await Manager.GetPELTAVIACuratorDataEntityByCuratorUIDAsync("WinUI", curator.CuratorDeviceUID));
-            Assert.Equal(curator.MicroCode, (await Manager.GetPELTAVIACuratorDataEntityBuCuratorGuidAsync(guid))?.MicroCode);
+            Assert.Equal(curator.MicroCode, (await Manager.GetPELTAVIACuratorDataEntityByCuratorGuidAsync(guid))?.MicroCode);
             Assert.Equal(guid, (await Manager.GetPELTAVIACuratorDataEntityByMicroCodeAsync(curator.MicroCode))?.RowKey);
 
             Assert.True(await Manager.DeleteAICPRDataItemEntityAsync(curator));
-            Assert.Null(await Manager.GetPELTAVIACuratorDataEntityBuCuratorGuidAsync(guid));
+            Assert.Null(await Manager.GetPELTAVIACuratorDataEntityByCuratorGuidAsync(guid));
         }
     }
 }

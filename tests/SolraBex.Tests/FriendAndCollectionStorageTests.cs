@@ -13,7 +13,7 @@ namespace SolraBex.Tests
             await Storage.ReadyAsync();
             string owner = Storage.NewGuid(), friend = Storage.NewGuid();
             var entity = new PELTAVIARensaTixObjetFriendDataEntity { PartitionKey = owner, RowKey = friend };
-            Assert.True(await Manager.SavePELTAVIARensaTixObjetFriendDataEntitysync(entity));
+            Assert.True(await Manager.SavePELTAVIARensaTixObjetFriendDataEntityAsync(entity));
 
             Assert.Equal(friend, Assert.Single(await Manager.GetPELTAVIARensaTixObjetFriendDataEntityAsync(owner)).RowKey);
 

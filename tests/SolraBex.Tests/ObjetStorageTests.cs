@@ -32,8 +32,8 @@ namespace SolraBex.Tests
             Assert.Single(await Manager.GetPELTAVIAObjetDataEntityByOwnerGuidAsync(owner, objet.AccessControlOwner));
             Assert.Single(await Manager.GetPELTAVIAObjetDataEntityByOwnerGuidAsync(owner, start.UtcDateTime.AddMinutes(-1)));
             Assert.Empty(await Manager.GetPELTAVIAObjetDataEntityByOwnerGuidAsync(owner, start.UtcDateTime));
-            Assert.Single(await Manager.Get_Objects_since_Async(owner, start.UtcDateTime));
-            Assert.Empty(await Manager.Get_Objects_since_Async(owner, start.UtcDateTime.AddMinutes(1)));
+            Assert.Single(await Manager.GetObjectsSinceAsync(owner, start.UtcDateTime));
+            Assert.Empty(await Manager.GetObjectsSinceAsync(owner, start.UtcDateTime.AddMinutes(1)));
             Assert.Equal(guid, Assert.Single(await Manager.GetPELTAVIAObjetDataEntityByPELTAVIAObjetCodeAsync(objet.PELTAVIAObjetCode)).RowKey);
             Assert.Contains(await Manager.GetPELTAVIAObjetDataEntityByLocationAsync(lat - 0.001, lat + 0.001, lng - 0.001, lng + 0.001), o => o.RowKey == guid);
             Assert.DoesNotContain(await Manager.GetPELTAVIAObjetDataEntityByLocationAsync(lat + 0.001, lat + 0.002, lng - 0.001, lng + 0.001), o => o.RowKey == guid);

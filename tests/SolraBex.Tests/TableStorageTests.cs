@@ -50,7 +50,7 @@ namespace SolraBex.Tests
 
             var all = await ListAsync(Manager.GetTableDataAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet));
             var selected = await ListAsync(Manager.GetTableDataAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet, select, 1));
-            var queried = await ListAsync(Manager.QueryTableAcync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet, select));
+            var queried = await ListAsync(Manager.QueryTableAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet, select));
             var first = await Manager.GetTableDataItemAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet, select);
             var firstOf = await Manager.FirstOrDefaultEntityAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet, select, 1);
 
@@ -107,7 +107,7 @@ namespace SolraBex.Tests
             string objet = Storage.NewGuid();
 
             Assert.Empty(await ListAsync(Manager.GetTableDataAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet)));
-            Assert.Empty(await ListAsync(Manager.QueryTableAcync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet)));
+            Assert.Empty(await ListAsync(Manager.QueryTableAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet)));
             Assert.Empty((await Manager.GetTablePageAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet)).Items);
             Assert.Null(await Manager.FirstOrDefaultEntityAsync<PELTAVIAObjetCommentDataEntity>(e => e.PartitionKey == objet));
             Assert.True(await Manager.DeleteTableDataAsync(new PELTAVIAObjetCommentDataEntity { PartitionKey = objet, RowKey = "R0" }));
@@ -122,7 +122,7 @@ namespace SolraBex.Tests
             Assert.False(await Manager.SaveTableDataAsync(entity));
             Assert.False(await Manager.DeleteTableDataAsync(entity));
             Assert.Empty((await Manager.GetTablePageAsync<TableEntity>(e => e.PartitionKey == entity.PartitionKey)).Items);
-            Assert.Empty(await ListAsync(Manager.QueryTableAcync<TableEntity>(e => e.PartitionKey == entity.PartitionKey)));
+            Assert.Empty(await ListAsync(Manager.QueryTableAsync<TableEntity>(e => e.PartitionKey == entity.PartitionKey)));
             Assert.Null(await Manager.FirstOrDefaultEntityAsync<TableEntity>(e => e.PartitionKey == entity.PartitionKey));
             await Assert.ThrowsAsync<NotSupportedException>(() => Manager.GetTableDataItemAsync<TableEntity>(e => e.PartitionKey == entity.PartitionKey));
         }

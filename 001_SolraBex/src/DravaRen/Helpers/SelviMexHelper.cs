@@ -1280,7 +1280,7 @@ namespace DravaRen.Helpers
 
                                 Trace.WriteLine($"{item.Key} srcblob ={srcblob} : {item.Value}");
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBlobExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);
@@ -1360,7 +1360,7 @@ namespace DravaRen.Helpers
                             {
                                 string srcblob = item.Value as string;
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBlobExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);
@@ -1450,7 +1450,7 @@ namespace DravaRen.Helpers
                                 string srcblob = item.Value as string;
                                 Trace.WriteLine($"{item.Key} srcblob ={srcblob} : {item.Value}");
 
-                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBolbExistsAsync(srcblob, GetSourceContainer(srcblob));
+                                bool result = await PELTAVIAObjetServiceManager.Instance.IsBlobExistsAsync(srcblob, GetSourceContainer(srcblob));
                                 if (result)
                                 {
                                     string newblob = Guid.NewGuid().ToString().ToUpper() + Path.GetExtension(srcblob);

@@ -27,18 +27,18 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 var bookList = new List<SelviMexDataEntity>();
                 // The filter is inclusive of today. The comparison uses the DateTime exactly as
                 // passed, with no conversion of its Kind.
-                await foreach (var bookendity in accesstable.QueryAsync<SelviMexDataEntity>(e => e.DocumentCreationTimeStamp >= today))
+                await foreach (var bookEntity in accesstable.QueryAsync<SelviMexDataEntity>(e => e.DocumentCreationTimeStamp >= today))
                 {
-                    bookList.Add(bookendity);
+                    bookList.Add(bookEntity);
                 }
                 return bookList;
             }
             catch (Exception ex)
             {
                 // Only the message is traced. The stack trace and inner exception are dropped.
-                System.Diagnostics.Trace.WriteLine((ex.Message ?? ""));
+                System.Diagnostics.Trace.WriteLine(ex.Message ?? "");
             }
-            return (null);
+            return null;
         }
         #endregion
         #region Object Access
@@ -46,7 +46,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// Returns null on any failure, including a missing table, and an empty list when nothing
         /// matches. Callers must check for both.
         /// </summary>
-        public async Task<List<PELTAVIAObjetDataEntity>> Get_Objects_since_Async(string ownerguid, DateTime since)
+        public async Task<List<PELTAVIAObjetDataEntity>> GetObjectsSinceAsync(string ownerguid, DateTime since)
         {
             try
             {
@@ -54,31 +54,31 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 var objects = new List<PELTAVIAObjetDataEntity>();
                 // The PartitionKey match keeps the query to one owner's partition. The timestamp
                 // filter is inclusive, so a row stamped exactly at since is returned.
-                await foreach (var obje in objetstable.QueryAsync<PELTAVIAObjetDataEntity>(e => e.PartitionKey == ownerguid  && e.RegitserationTimeStamp >= since))
+                await foreach (var entity in objetstable.QueryAsync<PELTAVIAObjetDataEntity>(e => e.PartitionKey == ownerguid  && e.RegitserationTimeStamp >= since))
                 {
-                    objects.Add(obje);
+                    objects.Add(entity);
                 }
                 return objects;
             }
-            catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.TableNotFound)
+            catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.TableNotFound)
             {
                 // Handle the case where the table does not exist
                 System.Diagnostics.Trace.WriteLine("The specified table does not exist.");
             }
-            catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.ResourceNotFound)
+            catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.ResourceNotFound)
             {
                 // Handle the case where the entity (file) is not found
                 System.Diagnostics.Trace.WriteLine("The resource does not found.");
             }
             catch (RequestFailedException e)
             {
-                System.Diagnostics.Trace.WriteLine(("StorageException at " + System.Reflection.MethodBase.GetCurrentMethod()?.Name + " occurred: " + e.Message));
+                System.Diagnostics.Trace.WriteLine("StorageException at " + System.Reflection.MethodBase.GetCurrentMethod()?.Name + " occurred: " + e.Message);
             }
             catch (Exception e)
             {
-                System.Diagnostics.Trace.WriteLine(("StorageException at " + System.Reflection.MethodBase.GetCurrentMethod()?.Name + " occurred: " + e.Message));
+                System.Diagnostics.Trace.WriteLine("StorageException at " + System.Reflection.MethodBase.GetCurrentMethod()?.Name + " occurred: " + e.Message);
             }
-            return (null);
+            return null;
         }
      
         /// <summary>
@@ -96,13 +96,13 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 queryResultsFilter = ResolveTableClientFor<T>().QueryAsync<T>(filter);
             }
-            catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.TableNotFound)
+            catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.TableNotFound)
             {
                 // Handle the case where the table does not exist
                 System.Diagnostics.Trace.WriteLine("The specified table does not exist.");
                 yield break; // Exit the function
             }
-            catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.ResourceNotFound)
+            catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.ResourceNotFound)
             {
                 // Handle the case where the entity (file) is not found
                 System.Diagnostics.Trace.WriteLine("The resource does not found.");
@@ -110,12 +110,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
             }
             catch (RequestFailedException e)
             {
-                System.Diagnostics.Trace.WriteLine(($"StorageException at {typeof(T).Name}  {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}"));
+                System.Diagnostics.Trace.WriteLine($"StorageException at {typeof(T).Name}  {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}");
                 yield break; // Exit the function
             }
             catch (Exception ex) // Catch any other exceptions
             {
-                System.Diagnostics.Trace.WriteLine(($"StorageException at{typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {ex.Message}"));
+                System.Diagnostics.Trace.WriteLine($"StorageException at{typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {ex.Message}");
                 yield break; // Exit the function
             }
 
@@ -139,13 +139,13 @@ namespace VelleRio.CloudService.Azure.CloudServices
                         }
                         current = enumerator.Current;
                     }
-                    catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.TableNotFound)
+                    catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.TableNotFound)
                     {
                         // Handle the case where the table does not exist
                         System.Diagnostics.Trace.WriteLine("The specified table does not exist.");
                         yield break; // Exit the function
                     }
-                    catch (RequestFailedException ex) when ((TableErrorCode?)ex.ErrorCode == TableErrorCode.ResourceNotFound)
+                    catch (RequestFailedException ex) when (ex.ErrorCode == TableErrorCode.ResourceNotFound)
                     {
                         // Handle the case where the entity (file) is not found
                         System.Diagnostics.Trace.WriteLine("The resource does not found.");
@@ -153,12 +153,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
                     }
                     catch (RequestFailedException e)
                     {
-                        System.Diagnostics.Trace.WriteLine(($"StorageException at {typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}"));
+                        System.Diagnostics.Trace.WriteLine($"StorageException at {typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}");
                         yield break; // Exit the function
                     }
                     catch (Exception e)
                     {
-                        System.Diagnostics.Trace.WriteLine(($"StorageException at {typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}"));
+                        System.Diagnostics.Trace.WriteLine($"StorageException at {typeof(T).Name} {System.Reflection.MethodBase.GetCurrentMethod()?.Name} occurred: {e.Message}");
                         yield break; // Exit the function
                     }
                     yield return current;
@@ -171,7 +171,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 if (enumerator != null) await enumerator.DisposeAsync();
             }
         }
+        #endregion
     }
-    #endregion
 
 }

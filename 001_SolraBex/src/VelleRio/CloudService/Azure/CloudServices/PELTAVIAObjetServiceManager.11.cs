@@ -34,7 +34,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// quietly after a trace line, so the caller cannot tell a short result from a query that
         /// failed partway. Entities already yielded stay with the caller.
         /// </summary>
-        public async IAsyncEnumerable<T> QueryTableAcync<T>(Expression<Func<T, bool>> filter, IEnumerable<string>? select = default, int? maxPerPage = default) where T : class, ITableEntity, new()
+        public async IAsyncEnumerable<T> QueryTableAsync<T>(Expression<Func<T, bool>> filter, IEnumerable<string>? select = default, int? maxPerPage = default) where T : class, ITableEntity, new()
         {
             AsyncPageable<T> queryResults = default;
             TableClient client = default;

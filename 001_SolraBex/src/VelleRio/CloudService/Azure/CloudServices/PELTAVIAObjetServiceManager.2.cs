@@ -66,16 +66,16 @@ namespace VelleRio.CloudService.Azure.CloudServices
                     
                     Trace.WriteLine($"DownloadToStringFromContainer={outputStream.Length}");
 
-                    string reader = null;
+                    string text = null;
                     // Rewinding is needed because writing left the position at the end; without it
                     // ReadToEnd returns an empty string.
                     outputStream.Position = 0;
                     using (StreamReader streamReader = new StreamReader(outputStream))
                     {
-                        reader = streamReader.ReadToEnd();
+                        text = streamReader.ReadToEnd();
                 }
 
-                    return reader;
+                    return text;
             }
                 else
                     return null;
@@ -123,14 +123,14 @@ namespace VelleRio.CloudService.Azure.CloudServices
 
                     }
 
-                    string reader = null;
+                    string text = null;
                     outputStream.Position = 0;
                     using (StreamReader streamReader = new StreamReader(outputStream))
                     {
-                        reader = streamReader.ReadToEnd();
+                        text = streamReader.ReadToEnd();
                     }
 
-                    return reader;
+                    return text;
 
 
                 }
@@ -565,13 +565,13 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 // Server-side filtering first
 
                 // Build query with paging hints
-                var expression = select == null
+                var query = select == null
                     ? client.QueryAsync<T>(filter)
                     : client.QueryAsync<T>(filter, select: select);
 
                 // AsPages resumes from continuationToken, and pageSize is only a hint to the
                 // service, so a page may hold fewer rows even when more follow.
-                await using var enumerator = expression
+                await using var enumerator = query
                     .AsPages(continuationToken, pageSize)
                     .GetAsyncEnumerator();
 

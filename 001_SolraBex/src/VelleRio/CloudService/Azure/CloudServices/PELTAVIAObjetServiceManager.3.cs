@@ -34,39 +34,39 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 switch (kind)
                 {
                     case UserDataQueryKind.UserID:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserID == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserID == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                     case UserDataQueryKind.CertificationID:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.CertificationID == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.CertificationID == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                     case UserDataQueryKind.ControlAuthorizationCode:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.ControlAuthorizationCode == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.ControlAuthorizationCode == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                     case UserDataQueryKind.MobilePhoneNo:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserPhoneNumberID == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.UserPhoneNumberID == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                     case UserDataQueryKind.RemoteSignAccessCode:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RemoteSignAccessCode == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RemoteSignAccessCode == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                     case UserDataQueryKind.RemotePeerSignAccessCode:
-                        await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RemotePeerSignAccessCode == querystring))
+                        await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RemotePeerSignAccessCode == querystring))
                         {
-                            userentity.Add(restaurant);
+                            userentity.Add(entity);
                         }
                         break;
                 }
@@ -74,8 +74,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 // Null when no row matched; the same null also comes back when the table is
                 // missing or the request fails, so a null result alone does not mean the user is
                 // absent.
-                var result = userentity.FirstOrDefault();
-                return result;
+                return userentity.FirstOrDefault();
             }
             catch (RequestFailedException ex)
             when (ex.ErrorCode == TableErrorCode.TableNotFound)
@@ -115,12 +114,11 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 List<PELTAVIAPlatformUserSignInItemEntity> userentity = new List<PELTAVIAPlatformUserSignInItemEntity>();
 
-                await foreach (PELTAVIAPlatformUserSignInItemEntity restaurant in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid))
+                await foreach (PELTAVIAPlatformUserSignInItemEntity entity in tableClient.QueryAsync<PELTAVIAPlatformUserSignInItemEntity>(e => e.RowKey == guid))
                 {
-                    userentity.Add(restaurant);
+                    userentity.Add(entity);
                 }
-                var result = userentity.FirstOrDefault();
-                return result;
+                return userentity.FirstOrDefault();
             }
             catch (RequestFailedException ex)
             when (ex.ErrorCode == TableErrorCode.TableNotFound)
@@ -223,13 +221,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
             TableClient tableClient = tableServiceClient.GetTableClient(_axicuratordatatable);
             try
             {
-                List<PELTAVIACuratorDataEntity> cpritementity = new List<PELTAVIACuratorDataEntity>();
-                await foreach (PELTAVIACuratorDataEntity restaurant in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.CuratorPlatform == platform && e.CuratorDeviceUID == duid))
+                List<PELTAVIACuratorDataEntity> entities = new List<PELTAVIACuratorDataEntity>();
+                await foreach (PELTAVIACuratorDataEntity entity in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.CuratorPlatform == platform && e.CuratorDeviceUID == duid))
                 {
-                    cpritementity.Add(restaurant);
+                    entities.Add(entity);
                 }
-                var result = cpritementity.FirstOrDefault();
-                return result;
+                return entities.FirstOrDefault();
             }
             catch (RequestFailedException ex)
             when (ex.ErrorCode == TableErrorCode.TableNotFound)
@@ -255,18 +252,17 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// <summary>
         /// Looks up a curator by RowKey alone across all partitions; first match or null.
         /// </summary>
-        public async Task<PELTAVIACuratorDataEntity?> GetPELTAVIACuratorDataEntityBuCuratorGuidAsync(string guid)
+        public async Task<PELTAVIACuratorDataEntity?> GetPELTAVIACuratorDataEntityByCuratorGuidAsync(string guid)
         {
             TableClient tableClient = tableServiceClient.GetTableClient(_axicuratordatatable);
             try
             {
-                List<PELTAVIACuratorDataEntity> cpritementity = new List<PELTAVIACuratorDataEntity>();
-                await foreach (PELTAVIACuratorDataEntity restaurant in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.RowKey == guid))
+                List<PELTAVIACuratorDataEntity> entities = new List<PELTAVIACuratorDataEntity>();
+                await foreach (PELTAVIACuratorDataEntity entity in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.RowKey == guid))
                 {
-                    cpritementity.Add(restaurant);
+                    entities.Add(entity);
                 }
-                var result = cpritementity.FirstOrDefault();
-                return result;
+                return entities.FirstOrDefault();
             }
             catch (RequestFailedException ex)
             when (ex.ErrorCode == TableErrorCode.TableNotFound)
@@ -298,13 +294,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
             TableClient tableClient = tableServiceClient.GetTableClient(_axicuratordatatable);
             try
             {
-                List<PELTAVIACuratorDataEntity> cpritementity = new List<PELTAVIACuratorDataEntity>();
-                await foreach (PELTAVIACuratorDataEntity restaurant in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.MicroCode == code))
+                List<PELTAVIACuratorDataEntity> entities = new List<PELTAVIACuratorDataEntity>();
+                await foreach (PELTAVIACuratorDataEntity entity in tableClient.QueryAsync<PELTAVIACuratorDataEntity>(e => e.MicroCode == code))
                 {
-                    cpritementity.Add(restaurant);
+                    entities.Add(entity);
                 }
-                var result = cpritementity.FirstOrDefault();
-                return result;
+                return entities.FirstOrDefault();
             }
             catch (RequestFailedException ex)
             when (ex.ErrorCode == TableErrorCode.TableNotFound)
@@ -394,7 +389,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         }
         #endregion
 
-        #region
+        #region SelviMex User Links
 
         /// <summary>
         /// Returns every link row whose PartitionKey equals the user guid, so one user can map to
@@ -407,15 +402,15 @@ namespace VelleRio.CloudService.Azure.CloudServices
             TableClient tableClient = tableServiceClient.GetTableClient(_selvimexuserdatatable);
             try
             {
-                List<SelviMexUserDataEntity> cpritementity = new List<SelviMexUserDataEntity>();
-                await foreach (SelviMexUserDataEntity restaurant in tableClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == guid))
+                List<SelviMexUserDataEntity> entities = new List<SelviMexUserDataEntity>();
+                await foreach (SelviMexUserDataEntity entity in tableClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == guid))
                 {
-                    cpritementity.Add(restaurant);
+                    entities.Add(entity);
                 }
 
                 // Copies the collected rows into the returned list; a successful query with no
                 // rows still yields an empty list rather than null.
-                bookstaff = [.. cpritementity];
+                bookstaff = [.. entities];
             }
             catch (Exception ex)
             {
@@ -430,19 +425,19 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// several user partitions, so the result is a list. Empty means no match, null means the
         /// query threw.
         /// </summary>
-        public async Task<List<SelviMexUserDataEntity>?> GetSelviMexUserDataEntityBySelviMexrGuidAsync(string guid)
+        public async Task<List<SelviMexUserDataEntity>?> GetSelviMexUserDataEntityBySelviMexGuidAsync(string guid)
         {
             List<SelviMexUserDataEntity>? bookstaff = null;
             TableClient tableClient = tableServiceClient.GetTableClient(_selvimexuserdatatable);
             try
             {
-                List<SelviMexUserDataEntity> cpritementity = new List<SelviMexUserDataEntity>();
-                await foreach (SelviMexUserDataEntity restaurant in tableClient.QueryAsync<SelviMexUserDataEntity>(e => e.RowKey == guid))
+                List<SelviMexUserDataEntity> entities = new List<SelviMexUserDataEntity>();
+                await foreach (SelviMexUserDataEntity entity in tableClient.QueryAsync<SelviMexUserDataEntity>(e => e.RowKey == guid))
                 {
-                    cpritementity.Add(restaurant);
+                    entities.Add(entity);
                 }
 
-                bookstaff = [.. cpritementity];
+                bookstaff = [.. entities];
             }
             catch (Exception ex)
             {

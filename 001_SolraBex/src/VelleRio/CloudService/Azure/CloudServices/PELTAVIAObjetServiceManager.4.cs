@@ -18,14 +18,14 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient bookUserDataClient = tableServiceClient.GetTableClient(_selvimexuserdatatable);
         try{
-		List<SelviMexUserDataEntity> axlist = new List<SelviMexUserDataEntity>();
-		await foreach (SelviMexUserDataEntity hj in bookUserDataClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == userguid && e.RowKey == selvimexguid))
+		List<SelviMexUserDataEntity> entities = new List<SelviMexUserDataEntity>();
+		await foreach (SelviMexUserDataEntity entity in bookUserDataClient.QueryAsync<SelviMexUserDataEntity>(e => e.PartitionKey == userguid && e.RowKey == selvimexguid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
 		// Returns null both when no row exists and when the query throws; callers cannot tell
 		// these apart.
-		return axlist.FirstOrDefault<SelviMexUserDataEntity>();}
+		return entities.FirstOrDefault<SelviMexUserDataEntity>();}
 		catch(Exception ex)
 		{
 			System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -67,12 +67,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.RowKey == guid))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.RowKey == guid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist.FirstOrDefault<SelviMexDataEntity>();}
+		return entities.FirstOrDefault<SelviMexDataEntity>();}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -86,12 +86,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.MicroDocumentGuid == guid))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.MicroDocumentGuid == guid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist.FirstOrDefault<SelviMexDataEntity>();}
+		return entities.FirstOrDefault<SelviMexDataEntity>();}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -102,12 +102,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.RowKey == guid))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.RowKey == guid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist.FirstOrDefault<SelviMexDataEntity>();}
+		return entities.FirstOrDefault<SelviMexDataEntity>();}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -122,12 +122,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PartitionKey == userid))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PartitionKey == userid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -141,12 +141,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.Ukey == code))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.Ukey == code))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -157,12 +157,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PELTAVIAObjetClassCode == classcode && e.PELTAVIAObjetCode == code))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PELTAVIAObjetClassCode == classcode && e.PELTAVIAObjetCode == code))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -173,12 +173,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PELTAVIAObjetCode == code))
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>(e => e.PELTAVIAObjetCode == code))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -192,12 +192,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
         try{
-		List<SelviMexDataEntity> axlist = new List<SelviMexDataEntity>();
-		await foreach (SelviMexDataEntity hj in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>())
+		List<SelviMexDataEntity> entities = new List<SelviMexDataEntity>();
+		await foreach (SelviMexDataEntity entity in selviMexDataTableClient.QueryAsync<SelviMexDataEntity>())
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -207,8 +207,8 @@ public partial class PELTAVIAObjetServiceManager
     public async Task<bool> SaveSelviMexDataEntityAsync(SelviMexDataEntity entity)
     {
         try{
-        TableClient postTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
-        await postTableClient.UpsertEntityAsync<SelviMexDataEntity>(entity);
+        TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
+        await selviMexDataTableClient.UpsertEntityAsync<SelviMexDataEntity>(entity);
         return true;}
         catch(Exception ex)
         {
@@ -219,8 +219,8 @@ public partial class PELTAVIAObjetServiceManager
     public async Task<bool> DeleteSelviMexDataEntity(SelviMexDataEntity entity)
     {
         try{
-        TableClient postTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
-        await postTableClient.DeleteEntityAsync(entity.PartitionKey,entity.RowKey);
+        TableClient selviMexDataTableClient = tableServiceClient.GetTableClient(selvimexdatatable);
+        await selviMexDataTableClient.DeleteEntityAsync(entity.PartitionKey,entity.RowKey);
         return true;}
         catch(Exception ex)
         {
@@ -235,12 +235,12 @@ public partial class PELTAVIAObjetServiceManager
 	{
 		TableClient selviMexDataItemTableClient = tableServiceClient.GetTableClient(selvimexitemdatatable);
 		try{
-		List<SelviMexDataItemEntity> axlist = new List<SelviMexDataItemEntity>();
-		await foreach (SelviMexDataItemEntity hj in selviMexDataItemTableClient.QueryAsync<SelviMexDataItemEntity>(e => e.PartitionKey == selvimexitemguid))
+		List<SelviMexDataItemEntity> entities = new List<SelviMexDataItemEntity>();
+		await foreach (SelviMexDataItemEntity entity in selviMexDataItemTableClient.QueryAsync<SelviMexDataItemEntity>(e => e.PartitionKey == selvimexitemguid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist;}
+		return entities;}
 		catch(Exception ex)
 		{
 				System.Diagnostics.Trace.WriteLine(ex.Message??"");
@@ -251,12 +251,12 @@ public partial class PELTAVIAObjetServiceManager
 		{
 		TableClient selviMexDataItemTableClient = tableServiceClient.GetTableClient(selvimexitemdatatable);
 			try{
-		List<SelviMexDataItemEntity> axlist = new List<SelviMexDataItemEntity>();
-		await foreach (SelviMexDataItemEntity hj in selviMexDataItemTableClient.QueryAsync<SelviMexDataItemEntity>(e => e.RowKey == guid))
+		List<SelviMexDataItemEntity> entities = new List<SelviMexDataItemEntity>();
+		await foreach (SelviMexDataItemEntity entity in selviMexDataItemTableClient.QueryAsync<SelviMexDataItemEntity>(e => e.RowKey == guid))
 		{
-			axlist.Add(hj);
+			entities.Add(entity);
 		}
-		return axlist.FirstOrDefault<SelviMexDataItemEntity>();
+		return entities.FirstOrDefault<SelviMexDataItemEntity>();
 				}
 		catch(Exception ex)
 		{
@@ -311,10 +311,10 @@ public partial class PELTAVIAObjetServiceManager
 						await DeleteSelviMexDataItemEntityNextAsync(item.RowKey);
 					}
 					//delete received databody if any
-					DataItem? datapage1 = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
-					if ( datapage1!=null)
+					DataItem? dataItem = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
+					if ( dataItem!=null)
 					{
-					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, datapage1);
+					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, dataItem);
 					}
 					// Children and blobs go first so the item row, the only link to them, is
 					// removed last.
@@ -353,10 +353,10 @@ public partial class PELTAVIAObjetServiceManager
 						await DeleteSelviMexDataItemEntityNextAsync(item.RowKey);
 					}
 					//delete received databody if any
-					DataItem? datapage1 = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
-					if ( datapage1!=null)
+					DataItem? dataItem = JsonDataController.LoadDataFromJSON<DataItem>(item.Data + item.DataMore);
+					if ( dataItem!=null)
 					{
-					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, datapage1);
+					await RemoveAllDataItemPropertyBlobDataAsync(SelviMexDataContainer, dataItem);
 					}
 					await DeleteSelviMexDataItemEntityAsync(item);
        			 }

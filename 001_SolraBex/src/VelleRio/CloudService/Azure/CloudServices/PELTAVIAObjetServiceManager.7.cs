@@ -91,11 +91,11 @@ namespace VelleRio.CloudService.Azure.CloudServices
             {
                 // GetTableClient only builds a client and sends nothing. A missing table shows up
                 // later, as TableNotFound, on the first request.
-                var pagepointdriver = this.tableServiceClient.GetTableClient(_rensatixobjetfrienddatatable);
+                var tableClient = this.tableServiceClient.GetTableClient(_rensatixobjetfrienddatatable);
                 List<PELTAVIARensaTixObjetFriendDataEntity> listentities = new List<PELTAVIARensaTixObjetFriendDataEntity>();
                 // Filtering on PartitionKey keeps the query inside one partition. All friend rows
                 // of one owner are expected to share the owner guid as their partition key.
-                var results = pagepointdriver.QueryAsync<PELTAVIARensaTixObjetFriendDataEntity>(e => e.PartitionKey == ownerguid);
+                var results = tableClient.QueryAsync<PELTAVIARensaTixObjetFriendDataEntity>(e => e.PartitionKey == ownerguid);
                 // The query is lazy and pages through the service as it is enumerated. Request
                 // failures can therefore surface inside this loop, which is why the loop sits
                 // inside the try.
@@ -134,7 +134,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// Same contract as the other saves: true once the upsert completes, false after any logged
         /// failure, and never an exception.
         /// </summary>
-        public async Task<Boolean> SavePELTAVIARensaTixObjetFriendDataEntitysync(PELTAVIARensaTixObjetFriendDataEntity entity)
+        public async Task<Boolean> SavePELTAVIARensaTixObjetFriendDataEntityAsync(PELTAVIARensaTixObjetFriendDataEntity entity)
         {
             try
             {
@@ -200,12 +200,12 @@ namespace VelleRio.CloudService.Azure.CloudServices
         {
             try
             {
-                var pagepointdriver = this.tableServiceClient.GetTableClient(_axiobjetmycollectiondatatable);
+                var tableClient = this.tableServiceClient.GetTableClient(_axiobjetmycollectiondatatable);
                 List<PELTAVIAObjetMyCollectionDataEntity> listentities = new List<PELTAVIAObjetMyCollectionDataEntity>();
                 // Only RowKey is filtered, so the query is not bound to one partition and searches
                 // the whole table. Every matching row across partitions is read before one is
                 // picked.
-                var results = pagepointdriver.QueryAsync<PELTAVIAObjetMyCollectionDataEntity>(e => e.RowKey == rowkey);
+                var results = tableClient.QueryAsync<PELTAVIAObjetMyCollectionDataEntity>(e => e.RowKey == rowkey);
                 await foreach (var entity in results)
                 {
                     listentities.Add(entity);
@@ -244,9 +244,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
         {
             try
             {
-                var pagepointdriver = this.tableServiceClient.GetTableClient(_axiobjetmycollectiondatatable);
+                var tableClient = this.tableServiceClient.GetTableClient(_axiobjetmycollectiondatatable);
                 List<PELTAVIAObjetMyCollectionDataEntity> listentities = new List<PELTAVIAObjetMyCollectionDataEntity>();
-                var results = pagepointdriver.QueryAsync<PELTAVIAObjetMyCollectionDataEntity>(e => e.PartitionKey == ownerguid);
+                var results = tableClient.QueryAsync<PELTAVIAObjetMyCollectionDataEntity>(e => e.PartitionKey == ownerguid);
                 await foreach (var entity in results)
                 {
                     listentities.Add(entity);
@@ -335,7 +335,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
             return false;
         }
 
-        // PELTAVIAObjetChatent
+        // PELTAVIAObjetChat
         public async Task<PELTAVIAObjetChatDataEntity?> GetPELTAVIAObjetChatDataEntityAsync(string rowkey)
         {
             try

@@ -36,8 +36,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 {
                     items.Add(item);
                 }
-                PELTAVIAObjetChatItemDataEntity result = items.FirstOrDefault();
-                return result;
+                return items.FirstOrDefault();
             }
             catch (RequestFailedException e) when (e.ErrorCode == TableErrorCode.TableNotFound)
             {
@@ -236,8 +235,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 {
                     items.Add(item);
                 }
-                PELTAVIAObjetChatUserDataEntity result = items.FirstOrDefault();
-                return result;
+                return items.FirstOrDefault();
             }
             catch (RequestFailedException e) when (e.ErrorCode == TableErrorCode.TableNotFound)
             {
@@ -279,8 +277,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 {
                     items.Add(item);
                 }
-                PELTAVIAObjetChatUserDataEntity result = items.FirstOrDefault();
-                return result;
+                return items.FirstOrDefault();
             }
             catch (RequestFailedException e) when (e.ErrorCode == TableErrorCode.TableNotFound)
             {
@@ -429,8 +426,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                 {
                     items.Add(item);
                 }
-                PELTAVIAObjetIndexingDataEntity result = items.FirstOrDefault();
-                return result;
+                return items.FirstOrDefault();
             }
             catch (RequestFailedException e) when (e.ErrorCode == TableErrorCode.TableNotFound)
             {

@@ -134,9 +134,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                                                                                     .GetBlobClient(refname)
                                                                                     .GetPropertiesAsync();
 
-                var blobproperty = response?.Value;
-
-                return blobproperty?.Metadata;
+                return response?.Value?.Metadata;
             }
             catch (Exception err)
             {
@@ -278,9 +276,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
                     sasBuilder.Identifier = storedPolicyName;
                 }
 
-                Uri sasUri = blobClient.GenerateSasUri(sasBuilder);
-
-                return sasUri;
+                return blobClient.GenerateSasUri(sasBuilder);
             }
             else
             {
@@ -293,9 +289,9 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// Never passes a stored policy, so the result is always the ten-hour read link, or null if
         /// the client cannot sign.
         /// </summary>
-        public Uri GetServiceSasUriForBlob(string refname, string conatinername)
+        public Uri GetServiceSasUriForBlob(string refname, string containername)
         {
-            BlobContainerClient container = _BlobServiceClient.GetBlobContainerClient(conatinername);
+            BlobContainerClient container = _BlobServiceClient.GetBlobContainerClient(containername);
 
             // Get a reference to the blob
             BlobClient blob = container.GetBlobClient(refname);
@@ -341,7 +337,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// Existence is inferred from GetProperties succeeding. Network or authorization errors
         /// also report false.
         /// </summary>
-        public bool IsFileOnBolb(string refname, string blobcontainer)
+        public bool IsFileOnBlob(string refname, string blobcontainer)
         {
             var container = _BlobServiceClient.GetBlobContainerClient(blobcontainer);
 
@@ -362,7 +358,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// <summary>
         /// Errors from ExistsAsync are swallowed and reported as false, the same as a missing blob.
         /// </summary>
-        public async Task<bool> IsBolbExistsAsync(string refname, string blobcontainer)
+        public async Task<bool> IsBlobExistsAsync(string refname, string blobcontainer)
         {
             var container = _BlobServiceClient.GetBlobContainerClient(blobcontainer);
 
@@ -425,7 +421,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// Creating an existing container throws, and that exception is swallowed here. Any other
         /// failure is swallowed too, so the container may still be absent afterwards.
         /// </summary>
-        public void CreateBolbContainerIfNotExist(string blobcontainer)
+        public void CreateBlobContainerIfNotExist(string blobcontainer)
         {
 
             try
@@ -440,7 +436,7 @@ namespace VelleRio.CloudService.Azure.CloudServices
         /// <summary>
         /// Same swallowing rule as the blocking version.
         /// </summary>
-        public async Task CreateBolbContainerIfNotExistAsync(string blobcontainer)
+        public async Task CreateBlobContainerIfNotExistAsync(string blobcontainer)
         {
 
             try
